@@ -11,7 +11,6 @@ using System.Collections.Specialized;
 using System.Resources;
 using Ralralin.Pref;
 using Ralralin.Registering;
-using Microsoft.WindowsAPICodePack.Shell;
 
 namespace Ralralin
 {
@@ -202,7 +201,7 @@ namespace Ralralin
         int CreateCameraPanel(int num)
         {
             VideoCaptureGraph gh = null;
-            IVideoPanel iPanel = new VideoPanel(num, this);
+            VideoPanel iPanel = new VideoPanel(num, this);
             int hr = 0;
             try
             {
@@ -347,8 +346,8 @@ namespace Ralralin
             // With no working camera, the layout and frame-rate steps are skipped.
             if (cameraCount == 0)
                 return;
-            AdjustAllVsPanelSize(true);
-            ArrangeVsPanelSetting();
+            ArrangeVideoPanels(true);
+            ExtendCameraMixFormWithConstraints();
             UpdateFrameRateFromStreams();
             SnapshotCameraSettings();
         }
@@ -419,20 +418,20 @@ namespace Ralralin
                 if (!IsMaxSizeBySizeRatios() || forceLayoutRefresh)
                 {
                     adjustPanelTo4_3();
-                    AdjustAllVsPanelSize(oldVideoPanels.Count > 0 || !(oldVideoPanels.Count == this.videoPanels.Count));
+                    ArrangeVideoPanels(oldVideoPanels.Count > 0 || !(oldVideoPanels.Count == this.videoPanels.Count));
                     isRebuilding = true;
-                    ArrangeVsPanelSetting();
+                    ExtendCameraMixFormWithConstraints();
                     isRebuilding = false;
                 }
                 else
                 {
-                    vs_PanelSizeChanged(this, null);
+                    OnFormResize(this, null);
                 }
             }
             else
             {
-                AdjustAllVsPanelSize(true);
-                vs_PanelSizeChanged(this, null);
+                ArrangeVideoPanels(true);
+                OnFormResize(this, null);
             }
 
             // Preview is started only on graphs that were actually created, which may be fewer

@@ -6,21 +6,10 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using BioDSLib;
-using Ralralin.CaptStat;
-using Ralralin.DataBaseModel;
-using Ralralin.Frame;
 using Ralralin.Pref;
-using Ralralin.Protocol;
 using Ralralin.Registering;
-using FolderDialog;
-using ImageAnalyze;
-using Microsoft.WindowsAPICodePack;
 using RiffGT;
-using SAGA.Prefs;
-using SAGA.ViewAngle;
 using SAGAControlsLib1;
-using SaveAsDialog;
-using VideoOSD2;
 
 namespace Ralralin
 {
@@ -70,7 +59,7 @@ namespace Ralralin
             if (!btnRec.Enabled)
                 return;
 
-            GetDocSettings();
+            UpdateDocumentFromFields();
             btnRec.Enabled = false;
             btnStop.Enabled = true;
             btnPlay.Enabled = false;
@@ -86,7 +75,7 @@ namespace Ralralin
             {
                 // Delay in milliseconds taken from the spin box, with a floor of one second; for
                 // example a value of 0.4 becomes 400, which is raised to 1000.
-                mAcqDelay = (int)(nudFrameToAcq.Value * 1000);
+                mAcqDelay = (int)(durationUpDown.Value * 1000);
                 if (mAcqDelay < 1000)
                     mAcqDelay = 1000;
             }
@@ -121,7 +110,7 @@ namespace Ralralin
         {
             if (this.InvokeRequired)
             {
-                StartAcqInvoker st = new StartAcqInvoker(OnCaptureStarted);
+                StartAcqCallback st = new StartAcqCallback(OnCaptureStarted);
                 this.Invoke(st);
             }
             else
@@ -132,7 +121,7 @@ namespace Ralralin
                 if (AudioCaptureEnabled)
                     ReconnectAllGraphs(Preferences.Capture.DirectShowPreviewInCapture);
                 else if (!Preferences.Capture.DirectShowPreviewInCapture)
-                    ReInitMovies(true, false);
+                    RefreshCameras(true, false);
 
                 RefreshVideoLayout();
                 // Time events and measures belong to the previous recording and are cleared before
@@ -150,7 +139,7 @@ namespace Ralralin
         {
             if (this.InvokeRequired)
             {
-                EndAcqInvoker ed = new EndAcqInvoker(OnCaptureEnded);
+                EndAcqCallBack ed = new EndAcqCallBack(OnCaptureEnded);
                 this.Invoke(ed, duration);
             }
             else
@@ -161,7 +150,7 @@ namespace Ralralin
                 if (duration > 0)
                 {
                     SendActionToGraphs(dsConst.MC_StopRecording);
-                    foreach (VideoPanel vp in mCameraContainers)
+                    foreach (VideoPanel vp in videoPanels)
                         vp.UpdateCameraPanelEnd(true);
                     FinishRecording(duration);
                 }
@@ -277,9 +266,9 @@ namespace Ralralin
             // running together in still mode, or while recording; otherwise just the displayed
             // text is updated.
             if ((time != currentTime) &&
-                 ((captureStillMode && !mRunTogether) || mRecording))
+                 ((captureStillMode && !mRunTogether) || RecordingInProgress))
             {
-                mTimeSlider.CursorValue = VidSliderValue.TimeInMillisecToSample(time);
+                videoTrackBar.CursorValue = VidSliderValue.TimeInMillisecToSample(time);
                 UpdateTimeDisplay(time);
                 // Without mixing, each video is shown at the given time; with mixing, the single
                 // mixer player at index 0 and the optional PIP player are positioned directly.
@@ -306,7 +295,7 @@ namespace Ralralin
 
         public void StepCurrentTime(int step)
         {
-            mTimeSlider.MoveCursorSteps(step);
+            videoTrackBar.MoveCursorSteps(step);
         }
         #endregion
 
@@ -349,8 +338,8 @@ namespace Ralralin
 
         void ShowMixingModePalette(object obj, EventArgs aArgs)
         {
-            Point pos = PointToScreen(new Point(mixModesStrip.Location.X + bsMixModes.Left + this.splitContainer.Panel1.Width + this.toolStripContainer1.LeftToolStripPanel.Width,
-                mixModesStrip.Location.Y + bsMixModes.Bottom + toolStrip1.Height + toolStripContainer1.TopToolStripPanel.Height));
+            Point pos = PointToScreen(new Point(mixModesStrip.Location.X + bsMixModes.Left + this.splitContainer.Panel1.Width + this.toolStripContainer.LeftToolStripPanel.Width,
+                mixModesStrip.Location.Y + bsMixModes.Bottom + toolStrip1.Height + toolStripContainer.TopToolStripPanel.Height));
 
 
             paletteVideoMixModes.Show(pos.X, pos.Y);
@@ -390,7 +379,7 @@ namespace Ralralin
         {
             // Playback is stopped and the players are closed before the mode changes, because
             // RebuildPlayers chooses between separate players and a mixer from mCurMixingMode.
-            mTimeSlider.Play(false, false);
+            videoTrackBar.Play(false, false);
             ClosePlayers();
 
             mCurMixingMode = modeToSet;
@@ -398,7 +387,7 @@ namespace Ralralin
 
             if (mRunTogether)
             {
-                mTimeSlider.Play(true, true);
+                videoTrackBar.Play(true, true);
                 if (mCurMixingMode != MixingModes.None)
                 {
                     // In a mixing mode there is one mixer player, so running it plays every
@@ -472,12 +461,12 @@ namespace Ralralin
             if (OtherDocumentIsOpenned())
                 OtherDocOpen();
 
-            mTimeSlider.SetPlayInterval((int)mPeriod);
-            mTimeSlider.LeftLimitValue = VidSliderValue.TimeInMillisecToSample(document.FirstCommonTime);
-            mTimeSlider.RightLimitValue = VidSliderValue.TimeInMillisecToSample(document.LastCommonTime);
+            videoTrackBar.SetPlayInterval((int)mPeriod);
+            videoTrackBar.LeftLimitValue = VidSliderValue.TimeInMillisecToSample(document.FirstCommonTime);
+            videoTrackBar.RightLimitValue = VidSliderValue.TimeInMillisecToSample(document.LastCommonTime);
             // The cursor starts at the first common time of all videos.
-            mTimeSlider.CursorValue = mTimeSlider.LeftLimitValue;
-            SetCurrentTime(VidSliderValue.SampleToTimeInMillisec(mTimeSlider.CursorValue));
+            videoTrackBar.CursorValue = videoTrackBar.LeftLimitValue;
+            SetCurrentTime(VidSliderValue.SampleToTimeInMillisec(videoTrackBar.CursorValue));
             ShowTime(currentTime);
         }
 
@@ -536,7 +525,7 @@ namespace Ralralin
                 // indices that are still to be visited.
                 for (int cmpVid = videoPlayers.Count - 1; cmpVid >= 0; cmpVid--)
                 {
-                    VideoPanel c = mCameraContainers[cmpVid] as VideoPanel;
+                    VideoPanel c = videoPanels[cmpVid] as VideoPanel;
                     if (c != null)
                         c.Lock();
                     // Volumes are saved before the players are disposed so that the rebuilt
@@ -585,7 +574,7 @@ namespace Ralralin
 
             // Slider auto-play is used when there are more videos than may play themselves at
             // once, or when self-play is off.
-            mTimeSlider.AutoPlayEnabled = (document.NbVideo > Preferences.Play.MaxSimulAutoPlayVideo) ||
+            videoTrackBar.AutoPlayEnabled = (document.NbVideo > Preferences.Play.MaxSimulAutoPlayVideo) ||
                                           !Preferences.Play.VideosPlayThemselves;
             mVideosDuration = new double[document.NbVideo];
             for (var vid = 0; vid < document.NbVideo; vid++)
@@ -600,17 +589,17 @@ namespace Ralralin
                 // Missing panels are created with the size of the first panel, and existing panels
                 // are re-bound to this index. Panels beyond the video count are removed after the
                 // loop.
-                if (vid >= mCameraContainers.Count)
+                if (vid >= videoPanels.Count)
                 {
                     vp = new VideoPanel(vid, this);
-                    mCameraContainers.Add(vp);
+                    videoPanels.Add(vp);
                     splitContainer.Panel2.Controls.Add(vp);
-                    vp.Size = new Size(mCameraContainers[0].Width, mCameraContainers[0].Height);
+                    vp.Size = new Size(videoPanels[0].Width, videoPanels[0].Height);
                     vp.PhotoCapturedEvent += OnPhotoCaptured;
                 }
                 else
                 {
-                    vp = mCameraContainers[vid] as VideoPanel;
+                    vp = videoPanels[vid] as VideoPanel;
                     vp.VideoId = vid;
                     vp.UpdateDelegates();
                     vp.UpdateDoc();
@@ -657,10 +646,10 @@ namespace Ralralin
                 document.itsMeasures.SetMeasuresOfContainer(vp, vid);
             }
 
-            for (var vid = mCameraContainers.Count - 1; vid >= document.NbVideo; vid--)
+            for (var vid = videoPanels.Count - 1; vid >= document.NbVideo; vid--)
             {
-                mCameraContainers[vid].Dispose();
-                mCameraContainers.RemoveAt(vid);
+                videoPanels[vid].Dispose();
+                videoPanels.RemoveAt(vid);
             }
 
             if (WindowState != FormWindowState.Maximized)
@@ -742,7 +731,7 @@ namespace Ralralin
             double maxVidDur = 0;
             double dur = 0;
             int res = -1;
-            mTimeSlider.AutoPlayEnabled = !Preferences.Play.VideosPlayThemselves;
+            videoTrackBar.AutoPlayEnabled = !Preferences.Play.VideosPlayThemselves;
             mVideosDuration = new double[document.NbVideo];
 
             for (int vid = 0; vid < document.NbVideo; vid++)
@@ -750,16 +739,16 @@ namespace Ralralin
                 // Assumes there is one player and one panel per video here; both lists are rebuilt
                 // with just the chosen video.
                 videoPlayers[vid].Dispose();
-                mCameraContainers[vid].Dispose();
+                videoPanels[vid].Dispose();
             }
 
             videoPlayers.Clear();
-            mCameraContainers.Clear();
+            videoPanels.Clear();
 
             VideoPanel vp = new VideoPanel(nuVideo, this);
-            mCameraContainers.Add(vp);
+            videoPanels.Add(vp);
             splitContainer.Panel2.Controls.Add(vp);
-            vp.Size = new Size(mCameraContainers[0].Width, mCameraContainers[0].Height);
+            vp.Size = new Size(videoPanels[0].Width, videoPanels[0].Height);
             vp.UpdateDelegates();
             vp.PhotoCapturedEvent += OnPhotoCaptured;
 

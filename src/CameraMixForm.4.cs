@@ -13,7 +13,6 @@ using Ralralin.Pref;
 using Ralralin.Utility_classes;
 using Ralralin.Time_Events;
 using Ralralin.Measure;
-using Ralralin.Drawing_tools;
 using Ralralin.Document_Forms.ViewForms;
 
 
@@ -32,8 +31,8 @@ namespace Ralralin
         /// </summary>
         private void PlayPauseClick(object sender, EventArgs e)
         {
-            ERcre1nnbl = !ERcre1nnbl;
-            playPauseButton.Image = ERcre1nnbl ? App.Images.ImageResources.GetBitmap36() : App.Images.ImageResources.GetBitmap85();
+            verticalAxisFirst = !verticalAxisFirst;
+            playPauseButton.Image = verticalAxisFirst ? App.Images.ImageResources.GetBitmap36() : App.Images.ImageResources.GetBitmap85();
             // Outside the maximised state the layout is rebuilt under SuspendLayout, with
             // isRebuilding set while it runs. The client size is recorded last, after
             // ResumeLayout.
@@ -41,16 +40,16 @@ namespace Ralralin
             {
                 isRebuilding = true;
                 this.SuspendLayout();
-                DP6fiCDmEa(true);
-                En7fdKUne8();
+                ArrangeVideoPanels(true);
+                ExtendCameraMixFormWithConstraints();
                 this.ResumeLayout();
                 lastClientSize = ClientSize;
                 isRebuilding = false;
                 return;
             }
-            // When maximised, the same rebuild call is followed by QF1fN4BHAf instead.
-            DP6fiCDmEa(true);
-            QF1fN4BHAf(this, null);
+            // When maximised, the same rebuild call is followed by OnFormResize instead.
+            ArrangeVideoPanels(true);
+            OnFormResize(this, null);
         }
 
         /// <summary>
@@ -144,10 +143,10 @@ namespace Ralralin
             clearPhotoMenuItem.Enabled = document.PhotoPresent;
             // Each camera item is enabled only when at least that many video panels exist.
             // GrabFromCamera uses a zero-based index, so camera 1 is index 0.
-            fromCamera1MenuItem.Enabled = G5IaMgulW1.Count >= 1;
-            fromCamera2MenuItem.Enabled = G5IaMgulW1.Count >= 2;
-            fromCamera3MenuItem.Enabled = G5IaMgulW1.Count >= 3;
-            fromCamera4MenuItem.Enabled = G5IaMgulW1.Count >= 4;
+            fromCamera1MenuItem.Enabled = videoPanels.Count >= 1;
+            fromCamera2MenuItem.Enabled = videoPanels.Count >= 2;
+            fromCamera3MenuItem.Enabled = videoPanels.Count >= 3;
+            fromCamera4MenuItem.Enabled = videoPanels.Count >= 4;
             pasteMenuItem.Enabled = System.Windows.Forms.Clipboard.ContainsImage();
         }
 
@@ -315,7 +314,7 @@ namespace Ralralin
                 DSGraph graph;
                 // A camera with no graph, or a graph that returns no image, gives no sound and no
                 // photo change. Any exception is swallowed.
-                if ((graph = PIwfTQahZt(iVideo)) != null)
+                if ((graph = GetGraph(iVideo)) != null)
                     photo = graph.GetCurrentImage();
                 if (photo != null)
                 {
@@ -379,14 +378,14 @@ namespace Ralralin
         /// <returns></returns>
         public TimeEvent AddTimeEventRT()
         {
-            if (wyLabtDvAT == null || wyLabtDvAT.Count == 0)
+            if (m_videoCaptureGraph == null || m_videoCaptureGraph.Count == 0)
                 return null;
 
             // Frame period in milliseconds, e.g. 25 fps gives 40 ms. A frame rate of zero yields
             // infinity here.
-            double T = 1000.0 / wyLabtDvAT[0].FrameRate; // Ms per frame...
+            double T = 1000.0 / m_videoCaptureGraph[0].FrameRate; // Ms per frame...
             Double CurrentTimeMS;
-            int nbFrames = wyLabtDvAT[0].CurrentFramesCount;
+            int nbFrames = m_videoCaptureGraph[0].CurrentFramesCount;
             // A non-negative frame count means the stream is counted in frames, so the time is
             // count times period; e.g. 50 frames at 40 ms gives 2000 ms.
             if (nbFrames >= 0)
@@ -404,10 +403,10 @@ namespace Ralralin
             }
 
             // The event gets one image slot per capture graph, and the images are pushed in the
-            // order of wyLabtDvAT. Unlike AddTimeEvent, this neither reorders the array nor marks
+            // order of m_videoCaptureGraph. Unlike AddTimeEvent, this neither reorders the array nor marks
             // the document changed.
-            TimeEvent te = new TimeEvent(document.itsTimeEventArray.Count, (float)CurrentTimeMS, wyLabtDvAT.Count);
-            foreach (VideoCaptureGraph cap in wyLabtDvAT)
+            TimeEvent te = new TimeEvent(document.itsTimeEventArray.Count, (float)CurrentTimeMS, m_videoCaptureGraph.Count);
+            foreach (VideoCaptureGraph cap in m_videoCaptureGraph)
                 te.PushImage(cap.GetCurrentImage());
 
             document.itsTimeEventArray.Add(te);
@@ -571,7 +570,7 @@ namespace Ralralin
         private void OnToggleOverlays(object sender, EventArgs e)
         {
             showOverlays = !showOverlays;
-            foreach (IVideoPanel panel in G5IaMgulW1)
+            foreach (IVideoPanel panel in videoPanels)
             {
                 ((VideoPanel)panel).Refresh();
             }
@@ -727,7 +726,7 @@ namespace Ralralin
 
         private void OnProjectorCalibClick(object sender, EventArgs e)
         {
-            ProjectorCalibForm.ShowProjectorCalibForm(this, G5IaMgulW1);
+            ProjectorCalibForm.ShowProjectorCalibForm(this, videoPanels);
         }
 
         /// <summary>
@@ -766,7 +765,7 @@ namespace Ralralin
         #region Event treatments
         private void OnShowMeasuresClick(object sender, EventArgs e)
         {
-            JEUrpRgbk6();
+            ShowMeasuresWindow();
         }
 
         #endregion

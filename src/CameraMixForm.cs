@@ -132,7 +132,7 @@ namespace Ralralin
 				{
 					photoBox.Image = Preferences.Generalities.GetDefaultPhoto();
 				}
-				ShowPhotoFile(currentSubject != null ? currentSubject.PhotoFileName : null);
+				ShowPhotoFile(document != null ? document.PhotoFile : null);
 			}
 			if (PlayingMode)
 			{
@@ -268,7 +268,7 @@ namespace Ralralin
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void InitializeDisplay()
 		{
-			previousClientSize = ClientSize;
+			lastClientSize = ClientSize;
 			hiddenPanel.Location = referencePanel.Location;
 			hiddenPanel.Visible = false;
 			verticalAxisFirst = Preferences.Generalities.PlaceAlongVerticalAxisFirst;
@@ -322,7 +322,7 @@ namespace Ralralin
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected void OtherDispose()
 		{
-			// Teardown order: acquisition stops before its graphs are disposed, playback stops
+			// Teardown order: acquisition stops before its m_videoCaptureGraph are disposed, playback stops
 			// before the players close, and temporary videos are deleted last, once nothing uses
 			// them.
 			StopAcquisition();
@@ -336,7 +336,7 @@ namespace Ralralin
 			}
 			CleanupTemporaryFiles();
 			DisposeGraphs(true);
-			if (isPlaying)
+			if (mRunTogether)
 			{
 				videoTrackBar.Play(false, false);
 			}
@@ -475,12 +475,12 @@ namespace Ralralin
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void UpdateFrameRateFromStreams()
 		{
-			if (graphs != null && graphs.Count > 0)
+			if (m_videoCaptureGraph != null && m_videoCaptureGraph.Count > 0)
 			{
 				// The first graph's frame rate stands for every stream; with no graph the previous
 				// rate stays.
-				document.FrameRate = (frameRate = (float)graphs[0].GetFrameRate());
-				frameRateLabel.Text = frameRate.ToString(StringResources.StringTable.GetString(2528));
+				document.FrameRate = (mFrameRate = (float)m_videoCaptureGraph[0].GetFrameRate());
+				frameRateLabel.Text = mFrameRate.ToString(StringResources.StringTable.GetString(2528));
 			}
 		}
 
@@ -489,23 +489,23 @@ namespace Ralralin
 		{
 			// The cursor spans the whole recording, from sample 0 up to the sample matching
 			// length; if length maps to 250 samples, the cursor runs 0..250.
-			videoTrackBar.SetCursorRange(0L, sampleClock.TimeInMillisecToSample(length));
+			videoTrackBar.SetCursorRange(0L, VidSliderValue.TimeInMillisecToSample(length));
 			// A requested reset moves the limits to the full span, with the right limit one sample
 			// before the end (249 in the example above), and clears the request.
 			if (resetCursorRange)
 			{
 				videoTrackBar.LeftLimitValue = 0L;
 				leftLimitTime = 0.0;
-				videoTrackBar.RightLimitValue = sampleClock.TimeInMillisecToSample(length) - 1;
-				rightLimitTime = length - sampleClock.SampleToTimeInMillisec(1L);
+				videoTrackBar.RightLimitValue = VidSliderValue.TimeInMillisecToSample(length) - 1;
+				rightLimitTime = length - VidSliderValue.SampleToTimeInMillisec(1L);
 				resetCursorRange = false;
 			}
 			else
 			{
 				// Otherwise the limits are rebuilt from the stored millisecond times, so they keep
 				// the same position in time whatever the sample count.
-				videoTrackBar.LeftLimitValue = sampleClock.TimeInMillisecToSample(leftLimitTime);
-				videoTrackBar.RightLimitValue = sampleClock.TimeInMillisecToSample(rightLimitTime);
+				videoTrackBar.LeftLimitValue = VidSliderValue.TimeInMillisecToSample(leftLimitTime);
+				videoTrackBar.RightLimitValue = VidSliderValue.TimeInMillisecToSample(rightLimitTime);
 			}
 			videoTrackBar.CursorValueStep = 1L;
 		}
@@ -577,7 +577,7 @@ namespace Ralralin
 				// mode there is never one.
 				if (!captureStillMode)
 				{
-					return !((Control)recordButton).Enabled;
+					return !((Control)btnRec).Enabled;
 				}
 				return false;
 			}
@@ -596,7 +596,7 @@ namespace Ralralin
 					{
 						StartRecording(null);
 					}
-					else if (!((Control)recordButton).Enabled)
+					else if (!((Control)btnRec).Enabled)
 					{
 						StopRecording();
 					}
@@ -612,7 +612,7 @@ namespace Ralralin
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
-				return isPlaying;
+				return mRunTogether;
 			}
 		}
 
@@ -621,7 +621,7 @@ namespace Ralralin
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
-				return mixingMode;
+				return mCurMixingMode;
 			}
 		}
 

@@ -2602,18 +2602,18 @@ namespace Ralralin
                 else if (hostForm.MeasureMode == Measure.StaticMeasure.MeasureModes.ZoomIn)
                 {
                     if (!zoomLimitReached)
-                        Cursor = EmbedUtils.GetCursor(CursorsEmbedded.ZoomInCursor);
+                        Cursor = EmbedUtils.GetCursor(CursorsEmbedded.zoomIn);
                     else
                         Cursor = Cursors.Default;
                 }
                 else if (hostForm.MeasureMode == Measure.StaticMeasure.MeasureModes.ZoomOut)
                 {
                     if (zoomFactor < 1)
-                        Cursor = EmbedUtils.GetCursor(CursorsEmbedded.ZoomOutCursor);
+                        Cursor = EmbedUtils.GetCursor(CursorsEmbedded.zoomOut);
                     else
                         Cursor = Cursors.Default;
                 }
-                else if (hostForm.MeasureMode != Measure.StaticMeasure.MeasureModes.NoMeasure)
+                else if (hostForm.MeasureMode != Measure.StaticMeasure.MeasureModes.None)
                     Cursor = Cursors.Cross;
                 else if (hostForm.EnterCalibPtsMode)
                     Cursor = Cursors.Cross;
@@ -2642,7 +2642,7 @@ namespace Ralralin
         protected override void OnMouseClick
         (MouseEventArgs e)
         {
-            if (hostForm.MeasureMode == Measure.StaticMeasure.MeasureModes.NoMeasure && hostForm.EnterCalibPtsMode)
+            if (hostForm.MeasureMode == Measure.StaticMeasure.MeasureModes.None && hostForm.EnterCalibPtsMode)
             {
                 Size videoSize = nativeRect.Size;
                 Point pt = PointToNativeVideoPoint(e.X, e.Y);

@@ -7,6 +7,15 @@ namespace Ralralin
         private BioDSLib.WhiteBalanceModes mode;
 
         /// <summary>
+        /// An item that sets that mode on the graph, named after it.
+        /// </summary>
+        public WhiteBalanceMenuItem(BioDSLib.WhiteBalanceModes mode, BioDSLib.VideoCaptureGraph videoCaptureGraph)
+            : base(videoCaptureGraph, Utilities.GetString("WhiteBalanceMode_" + mode))
+        {
+            this.mode = mode;
+        }
+
+        /// <summary>
         /// The mode is applied before base.OnClick raises Click, so Click handlers already see the
         /// new mode.
         /// </summary>

@@ -5,7 +5,6 @@ using System.ServiceModel;
 using System.ComponentModel;
 using System.Resources;
 using System.ServiceModel.Description;
-using Ralralin.Controls;
 using App.Images;
 
 namespace Ralralin.Services
@@ -101,7 +100,7 @@ namespace Ralralin.Services
         {
             try
             {
-                StartMagicStudioServer(rbnUseNamedPipes.Checked);
+                StartMagicStudioServer(rbnUseTCP.Checked);
             }
             //*** Cancel Dialog, supress Exceptions ***
             catch { }
@@ -127,7 +126,7 @@ namespace Ralralin.Services
 
         private void OnProtocolChanged(object sender, EventArgs e)
         {
-            label4.Enabled = cmbAddresses.Enabled = rbnUseNamedPipes.Checked;
+            label4.Enabled = cmbAddresses.Enabled = rbnUseTCP.Checked;
 
             //*** Record for Saving Settings ***
             UdpProtocol = rbnUseTCP.Checked;
@@ -160,7 +159,7 @@ namespace Ralralin.Services
                     tb.MaxReceivedMessageSize = 1000000;
                    tb.ReaderQuotas.MaxArrayLength = 1000000;
 
-                    ServiceHost.AddServiceEndpoint(typeof(CmxService), tb, "");
+                    ServiceHost.AddServiceEndpoint(typeof(ICmxService), tb, "");
                 }
                 else
                 {
@@ -175,7 +174,7 @@ namespace Ralralin.Services
                     tb.ReaderQuotas.MaxArrayLength = 1000000;
                     
                     // Add a service endpoint
-                    ServiceHost.AddServiceEndpoint(typeof(CmxService), tb, baseAddress);
+                    ServiceHost.AddServiceEndpoint(typeof(ICmxService), tb, baseAddress);
                 }
                 //*** Metadata ***
                 ServiceMetadataBehavior smb = new ServiceMetadataBehavior();

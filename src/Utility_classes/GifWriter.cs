@@ -49,6 +49,14 @@ namespace Ralralin.Utility_classes
         }
 
         /// <summary>
+        /// Writes to a new file, which Dispose closes.
+        /// </summary>
+        public GifWriter(string fileName, int DefaultFrameDelay = 500, int Repeat = -1)
+            : this(new FileStream(fileName, FileMode.Create, FileAccess.Write), DefaultFrameDelay, Repeat)
+        {
+        }
+
+        /// <summary>
         /// The 0x3B trailer must be written last. Frames written after Dispose would follow the end
         /// of the file.
         /// </summary>
@@ -213,11 +221,13 @@ namespace Ralralin.Utility_classes
                 m = new MemoryStream();
                 // Save swallows its own errors, so a failed save leaves m empty.
                 Save(srcImage, m, 0);
+                m.Position = 0;
                 fInstance = new Bitmap(m);
             }
             finally
             {
-                if (m != null) m.Dispose();
+                // The bitmap keeps reading its stream, so the stream is released only on failure.
+                if (m != null && fInstance == null) m.Dispose();
             }
             return fInstance;
         }

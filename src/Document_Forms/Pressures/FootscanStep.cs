@@ -208,11 +208,11 @@ namespace Ralralin.Document_Forms.Pressures
 
   public class PressureVect
   {
-    public double Pressure;
+    public float Pressure;
     public Point Pos;
     public StepKind StepKind;
 
-    public PressureVect(double pressure, Point position, StepKind stepKind)
+    public PressureVect(float pressure, Point position, StepKind stepKind)
     {
       Pressure = pressure;
       Pos = position;

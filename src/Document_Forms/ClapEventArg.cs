@@ -1,0 +1,11 @@
+using System;
+
+namespace Ralralin.Document_Forms
+{
+    /// <summary>
+    /// A clap that pilots or synchronises the videos.
+    /// </summary>
+    public class ClapEventArg : EventArgs
+    {
+    }
+}

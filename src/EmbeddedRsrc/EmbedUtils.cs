@@ -1,0 +1,20 @@
+using System.Windows.Forms;
+
+namespace Ralralin.EmbeddedRsrc
+{
+    /// <summary>
+    /// The cursor art is missing here, so each embedded cursor is given by the nearest standard cursor.
+    /// </summary>
+    public static class EmbedUtils
+    {
+        public static Cursor GetCursor(CursorsEmbedded cursor)
+        {
+            switch (cursor)
+            {
+                case CursorsEmbedded.time: return Cursors.VSplit;
+                case CursorsEmbedded.track: return Cursors.SizeWE;
+                default: return Cursors.Cross;
+            }
+        }
+    }
+}
