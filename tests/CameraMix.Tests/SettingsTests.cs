@@ -1,0 +1,109 @@
+using System;
+using System.IO;
+using System.Reflection;
+using Ralralin;
+using Ralralin.Pref;
+using Xunit;
+
+namespace CameraMix.Tests
+{
+    /// <summary>
+    /// The start job's settings: ComDocPref.xml written by Bootstrap2.SaveSettings comes back through LoadSettings, and
+    /// the old binary file is read when the XML has no Settings root.
+    /// </summary>
+    public class SettingsTests : IDisposable
+    {
+        private static readonly Type bootstrap = typeof(CameraMixForm).Assembly.GetType("Launcher.Bootstrap2");
+        private string folder = Path.Combine(Path.GetTempPath(), "cmx-settings-" + Guid.NewGuid());
+
+        public SettingsTests()
+        {
+            Directory.CreateDirectory(folder);
+            Preferences.UserFolderPath = folder;
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(folder, true);
+        }
+
+        private static void Run(string method)
+        {
+            bootstrap.GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+        }
+
+        private static void SetStatic(Type type, string field, object value)
+        {
+            type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
+        }
+
+        private static object GetStatic(Type type, string field)
+        {
+            return type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        }
+
+        [Fact]
+        public void SavedSettingsComeBackIntoTheirOwners()
+        {
+            Utilities.SoundOn = false;
+            SetStatic(typeof(CaptOptionsForm), "autoSave", true);
+            SetStatic(typeof(CaptOptionsForm), "captureDelay", 2.5);
+            SetStatic(typeof(CameraMixForm), "defaultFolderPath", "/data/tests");
+            SetStatic(typeof(Ralralin.Services.ServerForm), "UdpProtocol", true);
+            Run("SaveSettings");
+
+            Utilities.SoundOn = true;
+            SetStatic(typeof(CaptOptionsForm), "autoSave", false);
+            SetStatic(typeof(CaptOptionsForm), "captureDelay", 3.0);
+            SetStatic(typeof(CameraMixForm), "defaultFolderPath", "");
+            SetStatic(typeof(Ralralin.Services.ServerForm), "UdpProtocol", false);
+            Run("LoadSettings");
+
+            Assert.False(Utilities.SoundOn);
+            Assert.True(CaptOptionsForm.AutoSave);
+            Assert.Equal(2.5, CaptOptionsForm.CaptureDelay);
+            Assert.Equal("/data/tests", GetStatic(typeof(CameraMixForm), "defaultFolderPath"));
+            Assert.Equal(true, GetStatic(typeof(Ralralin.Services.ServerForm), "UdpProtocol"));
+        }
+
+        [Fact]
+        public void UnknownCategoryIsSkippedAndTheNextOneRead()
+        {
+            File.WriteAllText(Path.Combine(folder, "ComDocPref.xml"),
+                "<Settings><Category Category=\"Other\"><A><B>1</B></A></Category>" +
+                "<Category Category=\"ComDoc_Generalities\"><SoundOn>false</SoundOn></Category></Settings>");
+            Utilities.SoundOn = true;
+            Run("LoadSettings");
+            Assert.False(Utilities.SoundOn);
+        }
+
+        [Fact]
+        public void OldBinaryFileIsReadWhenTheXmlHasNoSettingsRoot()
+        {
+            File.WriteAllText(Path.Combine(folder, "ComDocPref.xml"), "<Other />");
+            using (BinaryWriter writer = new BinaryWriter(File.Create(Path.Combine(folder, "Generalities_1.bio"))))
+            {
+                writer.Write("Generalities");
+                MemoryStream block = new MemoryStream();
+                new BinaryWriter(block).Write("/old/tests");
+                writer.Write((int)block.Length);
+                writer.Write(block.ToArray());
+                writer.Write(false);
+            }
+            Utilities.SoundOn = true;
+            Run("LoadSettings");
+            Assert.Equal("/old/tests", GetStatic(typeof(CameraMixForm), "defaultFolderPath"));
+            Assert.False(Utilities.SoundOn);
+        }
+
+        [Fact]
+        public void MissingFilesLeaveTheDefaults()
+        {
+            SetStatic(typeof(CameraMixForm), "defaultFolderPath", "/default");
+            Utilities.SoundOn = true;
+            Run("LoadSettings");
+            Assert.Equal("/default", GetStatic(typeof(CameraMixForm), "defaultFolderPath"));
+            Assert.True(Utilities.SoundOn);
+        }
+    }
+}
