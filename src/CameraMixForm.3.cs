@@ -32,16 +32,16 @@ namespace Ralralin
 
         void OnPreviewClick(object sender, System.EventArgs e)
         {
-            btnPlay.Enabled = true;
-            btnPause.Enabled = false;
+            btnPlay.Enabled = false;
+            btnPause.Enabled = true;
             btnRec.Enabled = true;
             SendActionToGraphs(dsConst.MC_Preview);
         }
 
         void OnPauseClick(object sender, System.EventArgs e)
         {
-            btnPlay.Enabled = false;
-            btnPause.Enabled = true;
+            btnPlay.Enabled = true;
+            btnPause.Enabled = false;
             btnRec.Enabled = false;
             SendActionToGraphs(dsConst.MC_Pause);
         }
@@ -159,6 +159,7 @@ namespace Ralralin
                 btnStop.Enabled = false;
                 btnPlay.Enabled = true;
                 btnShowCaptOptions.Enabled = (audioDeviceNames != null) && (audioDeviceNames.Count > 0);
+                btnCam.Enabled = true;
                 btnCleanUpVideos.Enabled = true;
 
                 // Auto-save runs only after the buttons are restored and before the monitor
@@ -201,6 +202,8 @@ namespace Ralralin
             UpdateFrameRateFromStreams();
             RequestCursorReset();
             txtInformation.Text = Utilities.GetString("Str_CaptureFinished");
+            // The new test is shown in play mode once the capture thread has ended.
+            BeginInvoke(new MethodInvoker(delegate { SetPlayModeAppearence(true, true, true); }));
         }
 
 

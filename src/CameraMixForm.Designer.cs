@@ -232,9 +232,9 @@ namespace Ralralin
             btnPause = NewThemedButton("Pause", 92, 4, OnPauseClick);
             btnRec = NewThemedButton("Record", 4, 36, OnRecordClick);
             btnStop = NewThemedButton("Stop", 92, 36, OnStopClick);
-            btnCam = NewThemedButton("Audio", 4, 68, OnAudioToggleClicked);
+            btnShowCaptOptions = NewThemedButton("Audio", 4, 68, OnAudioToggleClicked);
+            btnCam = NewThemedButton("CaptureOptions", 92, 68, OnShowCaptOptionsClick);
             btnCam.ImageAlign = ContentAlignment.MiddleLeft;
-            btnShowCaptOptions = NewThemedButton("CaptureOptions", 92, 68, OnShowCaptOptionsClick);
             btnCleanUpVideos = NewThemedButton("CleanUpVideos", 4, 100, OnCleanUpVideosClick);
             btnCleanUpVideos.Width = 172;
             cameraCountUpDown = new NumericUpDown();

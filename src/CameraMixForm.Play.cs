@@ -53,6 +53,9 @@ namespace Ralralin
                 ClosePlayers();
                 if (document.NbVideo > 0)
                     RebuildPlayers(resetPanels);
+                ignoreValueChanged = true;
+                ShowDocumentFields();
+                ignoreValueChanged = false;
             }
             else if (captureStillMode)
             {

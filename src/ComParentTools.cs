@@ -92,6 +92,8 @@ public
 				TimeElapsed = false;
 
 				// Gestion du timer d'enregistrement
+				// A Forms timer ticks only on a thread that already has a message queue (Mono); pumping once makes it.
+				Application.DoEvents();
 				System.Windows.Forms.Timer aDurationTimer = new System.Windows.Forms.Timer();
 				aDurationTimer.Interval = MaxDuration;
 				aDurationTimer.Tick += new EventHandler(this.OnDurationTimerTimeout);
