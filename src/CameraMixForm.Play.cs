@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Specialized;
 using System.IO;
 using System.Windows.Forms;
 using BioDSLib;
@@ -64,6 +65,7 @@ namespace Ralralin
                 RemoveVideoPanels();
                 captureStillMode = false;
                 mCurMixingMode = MixingModes.None;
+                videoFileNames = new StringCollection();
                 RefreshVideoDevices();
             }
             EnableControls(true);

@@ -256,15 +256,20 @@ namespace Ralralin.Services
         }
 
         /// <summary>
-        /// Starts a recording of that duration, in seconds; the result is the recorded duration in seconds.
+        /// Starts a recording of that duration, in seconds, in capture mode; the result is the recorded duration in
+        /// seconds, 0 when no recording could start.
         /// </summary>
         public IAsyncResult BeginRecord(double duration, AsyncCallback callback, object state)
         {
             AsyncResult result = new AsyncResult(callback, state);
             Call("BeginRecord", delegate
             {
+                if (Form.PlayingMode)
+                    Form.SetPlayModeAppearence(false, true, true);
                 Form.CaptureDuration = duration;
                 Form.StartRecording(delegate(long recorded) { result.Complete(recorded / 1000.0); });
+                if (!Form.RecordingInProgress)
+                    result.Complete(0.0);
             });
             return result;
         }

@@ -62,6 +62,7 @@ namespace Ralralin.Services
                 AppServerForm = this;
 
                 rbnUseTCP.Checked = UdpProtocol;
+                OnProtocolChanged(this, EventArgs.Empty);
 
                 if (ServerIp != null)
                 {

@@ -50,6 +50,7 @@ namespace CameraMix.Tests
             SetStatic(typeof(CaptOptionsForm), "captureDelay", 2.5);
             SetStatic(typeof(CameraMixForm), "defaultFolderPath", "/data/tests");
             SetStatic(typeof(Ralralin.Services.ServerForm), "UdpProtocol", true);
+            SetStatic(typeof(Ralralin.Services.ServerForm), "ServerIp", "localhost");
             Run("SaveSettings");
 
             Utilities.SoundOn = true;
@@ -57,6 +58,7 @@ namespace CameraMix.Tests
             SetStatic(typeof(CaptOptionsForm), "captureDelay", 3.0);
             SetStatic(typeof(CameraMixForm), "defaultFolderPath", "");
             SetStatic(typeof(Ralralin.Services.ServerForm), "UdpProtocol", false);
+            SetStatic(typeof(Ralralin.Services.ServerForm), "ServerIp", null);
             Run("LoadSettings");
 
             Assert.False(Utilities.SoundOn);
@@ -64,6 +66,7 @@ namespace CameraMix.Tests
             Assert.Equal(2.5, CaptOptionsForm.CaptureDelay);
             Assert.Equal("/data/tests", GetStatic(typeof(CameraMixForm), "defaultFolderPath"));
             Assert.Equal(true, GetStatic(typeof(Ralralin.Services.ServerForm), "UdpProtocol"));
+            Assert.Equal("localhost", GetStatic(typeof(Ralralin.Services.ServerForm), "ServerIp"));
         }
 
         [Fact]
