@@ -47,6 +47,7 @@ namespace Ralralin.Document_Forms.ViewForms
             distanceLabel.SetBounds(140, 14, 195, 20);
             pointsGrid.SetBounds(10, 44, 450, 200);
             pointsGrid.AllowUserToAddRows = false;
+            pointsGrid.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill;
             foreach (string column in new string[] { "Image X", "Image Y", "X", "Y", "Z" })
                 pointsGrid.Columns.Add(column, column);
             pointsGrid.Columns[0].ReadOnly = pointsGrid.Columns[1].ReadOnly = true;

@@ -242,6 +242,7 @@ namespace Ralralin.Document_Forms.ViewForms
       if (succeeded)
       {
         rmsError = RmsComputation(refPoints);
+        OpticalCenterEstimation();
       }
     }
 
