@@ -9,8 +9,9 @@ namespace Ralralin.Measure
 {
     /// <summary>
     /// A measure drawn with the mouse on a video. Its points are panel pixels while it is made and native video pixels
-    /// once CMeasureArray.Add has stored it. Each press adds a point, and a second one that follows the mouse while the
-    /// measure still needs points; the measure ends on the release that gives its last point.
+    /// once CMeasureArray.Add has stored it, kept with their fractions so that the angles are not rounded. Each press
+    /// adds a point, and a second one that follows the mouse while the measure still needs points; the measure ends on
+    /// the release that gives its last point.
     /// </summary>
     public abstract class StaticMeasure : INamedObject
     {
@@ -19,7 +20,7 @@ namespace Ralralin.Measure
             None, ZoomIn, ZoomOut, HorizRef, Distance, Angle3P, Angle2V, AngleH, AngleV, VertiRef
         }
 
-        protected List<Point> points = new List<Point>();
+        protected List<PointF> points = new List<PointF>();
         private int nbPoints;
         private bool dragging;
         private bool ended;
@@ -130,9 +131,9 @@ namespace Ralralin.Measure
         {
             for (int i = 0; i < points.Count; i++)
             {
-                int x = zoomRect.Left + points[i].X * zoomRect.Width / panelSize.Width;
-                int y = zoomRect.Top + points[i].Y * zoomRect.Height / panelSize.Height;
-                points[i] = new Point(Math.Max(nativeRect.Left, Math.Min(nativeRect.Right, x)), Math.Max(nativeRect.Top, Math.Min(nativeRect.Bottom, y)));
+                float x = zoomRect.Left + points[i].X * zoomRect.Width / panelSize.Width;
+                float y = zoomRect.Top + points[i].Y * zoomRect.Height / panelSize.Height;
+                points[i] = new PointF(Math.Max(nativeRect.Left, Math.Min(nativeRect.Right, x)), Math.Max(nativeRect.Top, Math.Min(nativeRect.Bottom, y)));
             }
         }
 
@@ -157,7 +158,7 @@ namespace Ralralin.Measure
             using (Pen pen = new Pen(Color.Yellow, 2))
             {
                 for (int i = 0; i + 1 < points.Count; i += 2)
-                    graphics.DrawLine(pen, points[i], points[i + 1]);
+                    DrawSegment(graphics, pen, points[i], points[i + 1]);
                 DrawExtra(graphics, pen);
             }
             if (points.Count > 0)
@@ -169,10 +170,15 @@ namespace Ralralin.Measure
         {
         }
 
+        protected static void DrawSegment(UGraphics graphics, Pen pen, PointF from, PointF to)
+        {
+            graphics.DrawLine(pen, Point.Round(from), Point.Round(to));
+        }
+
         /// <summary>
         /// Direction of a segment in degrees, counter-clockwise from the right with y pointing up.
         /// </summary>
-        protected static double Direction(Point from, Point to)
+        protected static double Direction(PointF from, PointF to)
         {
             return Math.Atan2(from.Y - to.Y, to.X - from.X) * 180 / Math.PI;
         }
@@ -186,7 +192,7 @@ namespace Ralralin.Measure
             return angle > 180 ? 360 - angle : angle;
         }
 
-        protected Point P(int i)
+        protected PointF P(int i)
         {
             return points[Math.Min(i, points.Count - 1)];
         }
@@ -199,7 +205,7 @@ namespace Ralralin.Measure
             writer.WriteAttributeString("Time", XmlConvert.ToString(Time));
             writer.WriteAttributeString("NuVideo", XmlConvert.ToString(NuVideo));
             SaveValues(writer);
-            foreach (Point point in points)
+            foreach (PointF point in points)
             {
                 writer.WriteStartElement("Point");
                 writer.WriteAttributeString("X", XmlConvert.ToString(point.X));
@@ -247,7 +253,7 @@ namespace Ralralin.Measure
             while (reader.NodeType != XmlNodeType.EndElement)
             {
                 if (reader.NodeType == XmlNodeType.Element && reader.Name == "Point")
-                    measure.points.Add(new Point(XmlConvert.ToInt32(reader.GetAttribute("X")), XmlConvert.ToInt32(reader.GetAttribute("Y"))));
+                    measure.points.Add(new PointF(XmlConvert.ToSingle(reader.GetAttribute("X")), XmlConvert.ToSingle(reader.GetAttribute("Y"))));
                 reader.Skip();
             }
             reader.Read();

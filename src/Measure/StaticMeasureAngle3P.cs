@@ -28,7 +28,7 @@ namespace Ralralin.Measure
         protected override void DrawExtra(UGraphics graphics, Pen pen)
         {
             if (points.Count == 3)
-                graphics.DrawLine(pen, P(1), P(2));
+                DrawSegment(graphics, pen, P(1), P(2));
         }
     }
 }

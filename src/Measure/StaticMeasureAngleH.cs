@@ -32,7 +32,7 @@ namespace Ralralin.Measure
 
         protected override void DrawExtra(UGraphics graphics, Pen pen)
         {
-            graphics.DrawLine(pen, P(0), new Point(P(1).X, P(0).Y));
+            DrawSegment(graphics, pen, P(0), new PointF(P(1).X, P(0).Y));
         }
     }
 }

@@ -32,7 +32,7 @@ namespace Ralralin.Measure
 
         protected override void DrawExtra(UGraphics graphics, Pen pen)
         {
-            graphics.DrawLine(pen, P(0), new Point(P(0).X, P(1).Y));
+            DrawSegment(graphics, pen, P(0), new PointF(P(0).X, P(1).Y));
         }
     }
 }
