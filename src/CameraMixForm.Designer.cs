@@ -26,6 +26,7 @@ namespace Ralralin
         private ToolStripMenuItem angle2VMenuItem;
         private ToolStripMenuItem angleHMenuItem;
         private ToolStripMenuItem angleVMenuItem;
+        private ToolStripMenuItem vertiRefMenuItem;
         private ToolStripButton showMeasuresButton;
         private ToolStripButton undoButton;
         private ToolStripButton redoButton;
@@ -155,9 +156,11 @@ namespace Ralralin
             angle2VMenuItem = NewMenuItem("Measure_Angle2V", OnAngle2VClick);
             angleHMenuItem = NewMenuItem("Measure_AngleH", OnAngleHClick);
             angleVMenuItem = NewMenuItem("Measure_AngleV", OnAngleVClick);
+            // No fragment has a handler for the vertical reference: its item sets the mode itself.
+            vertiRefMenuItem = NewMenuItem("Measure_VertiRef", delegate { MeasureMode = Measure.StaticMeasure.MeasureModes.VertiRef; });
             measureDropDown = new ToolStripDropDownButton(Utilities.GetString("Measures"));
             measureDropDown.DropDownItems.AddRange(new ToolStripItem[] { measureNoneMenuItem, zoomInMenuItem, zoomOutMenuItem, horizRefMenuItem,
-                distanceMenuItem, angle3PMenuItem, angle2VMenuItem, angleHMenuItem, angleVMenuItem });
+                distanceMenuItem, angle3PMenuItem, angle2VMenuItem, angleHMenuItem, angleVMenuItem, vertiRefMenuItem });
             measureDropDown.DropDownOpening += OnDropDownOpening;
 
             openButton = NewButton("Open", OnOpenClick);
