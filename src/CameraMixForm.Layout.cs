@@ -106,10 +106,12 @@ namespace Ralralin
                 return;
             Rectangle screen = Screen.FromControl(this).WorkingArea;
             Size border = Size - ClientSize;
+            // Never so low that the capture controls beside the videos are hidden.
+            int minHeight = ClientSize.Height - splitContainer.Panel1.ClientSize.Height + capturePanel.Bottom;
             bool saved = isRebuilding;
             isRebuilding = true;
             ClientSize = new Size(Math.Max(640, Math.Min(screen.Width - border.Width, reducedClientSize.Width)),
-                Math.Max(480, Math.Min(screen.Height - border.Height, reducedClientSize.Height)));
+                Math.Max(minHeight, Math.Min(screen.Height - border.Height, reducedClientSize.Height)));
             isRebuilding = saved;
             lastClientSize = ClientSize;
         }

@@ -269,6 +269,9 @@ namespace Ralralin
                 LoadDocumentPhoto();
             }
             Utilities.DeleteTemporaryFolder(ResetAviTempFolder: true);
+            // The cameras keep their file names there for the next recording.
+            EnsureTempFolders();
+            EnableControls(true);
         }
 
         /// <summary>

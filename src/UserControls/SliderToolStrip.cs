@@ -19,6 +19,8 @@ namespace Ralralin.UserControls
         public SliderToolStrip(Orientation orientation, double min, double max, double value, double smallStep, double largeStep)
             : this(new TrackBar(), orientation, min, max, value, smallStep, largeStep)
         {
+            // The item takes the slider's size: Mono's host keeps its own otherwise, and the menu cuts the slider.
+            Size = Control.Size;
         }
 
         protected SliderToolStrip(Control host, Orientation orientation, double min, double max, double value, double smallStep, double largeStep)
