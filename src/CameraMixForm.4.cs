@@ -128,9 +128,11 @@ namespace Ralralin
             {
                 string [] files = (string[])e.Data.GetData(DataFormats.FileDrop);
 
+                Image photo;
+                // A file that is no image leaves the photo as it is.
                 if (files.Length > 0)
-                    if (File.Exists(files[0]))
-                        SetPhoto(GifWriter.ImageFromFile(files[0]));
+                    if (File.Exists(files[0]) && (photo = GifWriter.ImageFromFile(files[0])) != null)
+                        SetPhoto(photo);
 
             }
         }
@@ -168,9 +170,10 @@ namespace Ralralin
         /// </summary>
         private void OnOpenPhotoClick(object sender, EventArgs e)
         {
-            if (openPhotoDialog.ShowDialog() == DialogResult.OK)
+            Image photo;
+            if (openPhotoDialog.ShowDialog() == DialogResult.OK && (photo = GifWriter.ImageFromFile(openPhotoDialog.FileName)) != null)
             {
-                SetPhoto(GifWriter.ImageFromFile(openPhotoDialog.FileName));
+                SetPhoto(photo);
             }
         }
 

@@ -74,6 +74,8 @@ namespace Ralralin
             RequestCursorReset();
             ignoreValueChanged = true;
             RefreshDocumentView();
+            // Showing the test's photo marks it as changed: the test just opened is not.
+            document.SetChanged(false);
             ignoreValueChanged = false;
             EnableControls(true);
             return true;

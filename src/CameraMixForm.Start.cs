@@ -142,6 +142,7 @@ namespace Ralralin
                 sizeDropDown.DropDownItems.Add(new ToolStripMenuItem(Utilities.GetString("SizeMode_" + mode), null, delegate { OnSizeModeClick(sizeRatio); }));
             }
             folderDropTarget.Text = defaultFolderPath;
+            undoManager.Changed += delegate { UpdateUndoItems(); };
         }
 
         protected override void OnLoad(EventArgs e)
@@ -231,13 +232,11 @@ namespace Ralralin
         private void OnUndoClick(object sender, EventArgs e)
         {
             undoManager.Undo();
-            UpdateUndoItems();
         }
 
         private void OnRedoClick(object sender, EventArgs e)
         {
             undoManager.Redo();
-            UpdateUndoItems();
         }
 
         /// <summary>

@@ -195,12 +195,12 @@ public UndoCmd_SetPhoto(ICameraMixForm cmxForm, Image photo)
 			_CmxForm = cmxForm;
 			try
 			{
-				_PreviousPhoto = (System.Drawing.Image)cmxForm.Photo.Clone();
+				// Without a photo before, undo clears it again (the box shows the default photo then).
+				if (cmxForm.CurrentDocument.PhotoPresent)
+					_PreviousPhoto = (System.Drawing.Image)cmxForm.Photo.Clone();
 
-				// A null photo means reset to a clone of the default photo.
-				if (photo == null)
-					_NewPhoto = _PreviousNewPhoto = (System.Drawing.Image)Preferences.Generalities.GetDefaultPhoto().Clone();
-				else
+				// A null photo clears it: the window shows the default photo and the test has none.
+				if (photo != null)
 					_NewPhoto = _PreviousNewPhoto = (System.Drawing.Image)photo.Clone();
 			}
 			catch

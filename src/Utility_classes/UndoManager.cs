@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace Ralralin.Utility_classes
@@ -9,6 +10,11 @@ namespace Ralralin.Utility_classes
     {
         private Stack<UndoCommand> undoCommands = new Stack<UndoCommand>();
         private Stack<UndoCommand> redoCommands = new Stack<UndoCommand>();
+
+        /// <summary>
+        /// Raised after each change of the lists, so that the Undo and Redo items follow them.
+        /// </summary>
+        public event EventHandler Changed;
 
         public bool CanUndo
         {
@@ -43,6 +49,7 @@ namespace Ralralin.Utility_classes
             cmd.Do();
             undoCommands.Push(cmd);
             Clear(redoCommands);
+            OnChanged();
         }
 
         public void Undo()
@@ -64,18 +71,27 @@ namespace Ralralin.Utility_classes
         {
             undoCommands.Pop().Undo();
             redoCommands.Push(cmd);
+            OnChanged();
         }
 
         public void Redo(UndoCommand cmd)
         {
             redoCommands.Pop().Redo();
             undoCommands.Push(cmd);
+            OnChanged();
         }
 
         public void ClearUndoRedo()
         {
             Clear(undoCommands);
             Clear(redoCommands);
+            OnChanged();
+        }
+
+        private void OnChanged()
+        {
+            if (Changed != null)
+                Changed(this, EventArgs.Empty);
         }
 
         private static void Clear(Stack<UndoCommand> commands)
