@@ -14,17 +14,34 @@ namespace CameraMix.Tests
     public class SettingsTests : IDisposable
     {
         private static readonly Type bootstrap = typeof(CameraMixForm).Assembly.GetType("Launcher.Bootstrap2");
+        private static readonly string[][] owned = {
+            new[] { "CaptOptionsForm", "autoSave" }, new[] { "CaptOptionsForm", "captureDelay" }, new[] { "CameraMixForm", "defaultFolderPath" },
+            new[] { "Services.ServerForm", "UdpProtocol" }, new[] { "Services.ServerForm", "ServerIp" } };
         private string folder = Path.Combine(Path.GetTempPath(), "cmx-settings-" + Guid.NewGuid());
+        private object[] saved = new object[owned.Length];
 
         public SettingsTests()
         {
             Directory.CreateDirectory(folder);
             Preferences.UserFolderPath = folder;
+            for (int i = 0; i < owned.Length; i++)
+                saved[i] = GetStatic(Owner(i), owned[i][1]);
         }
 
+        /// <summary>
+        /// The settings are the program's statics: the other tests get them back as they were.
+        /// </summary>
         public void Dispose()
         {
+            for (int i = 0; i < owned.Length; i++)
+                SetStatic(Owner(i), owned[i][1], saved[i]);
+            Utilities.SoundOn = false;
             Directory.Delete(folder, true);
+        }
+
+        private static Type Owner(int i)
+        {
+            return typeof(CameraMixForm).Assembly.GetType("Ralralin." + owned[i][0]);
         }
 
         private static void Run(string method)
