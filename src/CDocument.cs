@@ -167,7 +167,8 @@ namespace Ralralin
         }
 
         /// <summary>
-        /// The last time at which no video has ended yet, the test's duration when the durations are not known.
+        /// The time of the last frame that every video still shows: one frame period before the end of the first video
+        /// to end (of the test when the durations are not known).
         /// </summary>
         public double LastCommonTime
         {
@@ -177,7 +178,7 @@ namespace Ralralin
                 for (int i = 0; i < videosDuration.Length; i++)
                     if (videosDuration[i] > 0)
                         time = Math.Min(time, Offset(i) + videosDuration[i]);
-                return time;
+                return Math.Max(0, time - FramePeriod);
             }
         }
 

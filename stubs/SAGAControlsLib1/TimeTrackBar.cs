@@ -74,6 +74,7 @@ namespace SAGAControlsLib1
         private long leftLimitValue;
         private long rightLimitValue;
         private bool playing;
+        private bool timerRunning;
         private DragTarget dragTarget = DragTarget.None;
         private int pressedButton = -1;
 
@@ -83,7 +84,8 @@ namespace SAGAControlsLib1
                      ControlStyles.UserPaint | ControlStyles.ResizeRedraw, true);
             CursorValueStep = 1L;
             playTimer = new System.Timers.Timer(40.0);
-            playTimer.AutoReset = true;
+            // Each tick arms the next one once it has been handled, so ticks never pile up on a busy UI thread.
+            playTimer.AutoReset = false;
             playTimer.Elapsed += OnPlayTimerElapsed;
         }
 
@@ -201,6 +203,7 @@ namespace SAGAControlsLib1
         public void Play(bool play, bool startTimer)
         {
             playing = play;
+            timerRunning = startTimer;
             playTimer.Enabled = startTimer;
             Invalidate();
         }
@@ -227,7 +230,7 @@ namespace SAGAControlsLib1
         private void OnPlayTimerElapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             // A tick queued to the UI thread before Play(false, false) is dropped.
-            if (!playTimer.Enabled)
+            if (!timerRunning)
             {
                 return;
             }
@@ -238,6 +241,10 @@ namespace SAGAControlsLib1
                 OnNewCursorValue();
             }
             TimerTick?.Invoke(this, EventArgs.Empty);
+            if (timerRunning)
+            {
+                playTimer.Start();
+            }
         }
 
         private void OnNewCursorValue()
