@@ -75,6 +75,7 @@ namespace SAGAControlsLib1
         private long rightLimitValue;
         private bool playing;
         private bool timerRunning;
+        private int playInterval = 40;
         private DragTarget dragTarget = DragTarget.None;
         private int pressedButton = -1;
 
@@ -194,7 +195,8 @@ namespace SAGAControlsLib1
         /// <param name="milliseconds"> Tick period in milliseconds. </param>
         public void SetPlayInterval(int milliseconds)
         {
-            playTimer.Interval = Math.Max(1, milliseconds);
+            playInterval = Math.Max(1, milliseconds);
+            playTimer.Interval = playInterval;
         }
 
         /// <summary>
@@ -234,6 +236,7 @@ namespace SAGAControlsLib1
             {
                 return;
             }
+            DateTime start = DateTime.Now;
             if (AutoPlayEnabled)
             {
                 long next = cursorValue + CursorValueStep;
@@ -243,6 +246,8 @@ namespace SAGAControlsLib1
             TimerTick?.Invoke(this, EventArgs.Empty);
             if (timerRunning)
             {
+                // The time the tick took is taken off the next wait, so the ticks keep their period when they can.
+                playTimer.Interval = Math.Max(1, playInterval - (DateTime.Now - start).TotalMilliseconds);
                 playTimer.Start();
             }
         }
