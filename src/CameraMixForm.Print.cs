@@ -59,9 +59,17 @@ namespace Ralralin
             using (PrintDialog dialog = new PrintDialog())
             {
                 dialog.Document = NewPrintDocument((IPrintableContents)aPrintableContents);
-                dialog.Document.PrinterSettings.DefaultPageSettings.Landscape = pageSettings.Landscape;
                 if (dialog.ShowDialog(this) == DialogResult.OK)
-                    dialog.Document.Print();
+                {
+                    try
+                    {
+                        dialog.Document.Print();
+                    }
+                    catch (Exception e)
+                    {
+                        Utilities.ShowMessage(this, e.Message, Utilities.GetString("PrintFailed"), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    }
+                }
             }
         }
 
