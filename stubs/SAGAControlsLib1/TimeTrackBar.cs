@@ -74,6 +74,8 @@ namespace SAGAControlsLib1
         private long leftLimitValue;
         private long rightLimitValue;
         private bool playing;
+        private bool timerRunning;
+        private int playInterval = 40;
         private DragTarget dragTarget = DragTarget.None;
         private int pressedButton = -1;
 
@@ -83,7 +85,8 @@ namespace SAGAControlsLib1
                      ControlStyles.UserPaint | ControlStyles.ResizeRedraw, true);
             CursorValueStep = 1L;
             playTimer = new System.Timers.Timer(40.0);
-            playTimer.AutoReset = true;
+            // Each tick arms the next one once it has been handled, so ticks never pile up on a busy UI thread.
+            playTimer.AutoReset = false;
             playTimer.Elapsed += OnPlayTimerElapsed;
         }
 
@@ -192,7 +195,8 @@ namespace SAGAControlsLib1
         /// <param name="milliseconds"> Tick period in milliseconds. </param>
         public void SetPlayInterval(int milliseconds)
         {
-            playTimer.Interval = Math.Max(1, milliseconds);
+            playInterval = Math.Max(1, milliseconds);
+            playTimer.Interval = playInterval;
         }
 
         /// <summary>
@@ -201,6 +205,7 @@ namespace SAGAControlsLib1
         public void Play(bool play, bool startTimer)
         {
             playing = play;
+            timerRunning = startTimer;
             playTimer.Enabled = startTimer;
             Invalidate();
         }
@@ -227,10 +232,11 @@ namespace SAGAControlsLib1
         private void OnPlayTimerElapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             // A tick queued to the UI thread before Play(false, false) is dropped.
-            if (!playTimer.Enabled)
+            if (!timerRunning)
             {
                 return;
             }
+            DateTime start = DateTime.Now;
             if (AutoPlayEnabled)
             {
                 long next = cursorValue + CursorValueStep;
@@ -238,6 +244,12 @@ namespace SAGAControlsLib1
                 OnNewCursorValue();
             }
             TimerTick?.Invoke(this, EventArgs.Empty);
+            if (timerRunning)
+            {
+                // The time the tick took is taken off the next wait, so the ticks keep their period when they can.
+                playTimer.Interval = Math.Max(1, playInterval - (DateTime.Now - start).TotalMilliseconds);
+                playTimer.Start();
+            }
         }
 
         private void OnNewCursorValue()
