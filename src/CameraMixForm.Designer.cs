@@ -205,7 +205,7 @@ namespace Ralralin
             testNumberTextBox.TextChanged += OnFieldChanged;
             commentTextBox.TextChanged += OnFieldChanged;
             headerPanel = new Panel();
-            headerPanel.Dock = DockStyle.Top;
+            headerPanel.Dock = DockStyle.Bottom;
             headerPanel.Height = 84;
             headerPanel.Controls.AddRange(new Control[] { nameTextBox, testNumberTextBox, commentTextBox, NewLabel("TestName", 4, 34, 56),
                 NewLabel("TestNumber", 248, 34, 60), NewLabel("Comment", 378, 34, 70), NewLabel("Date", 4, 60, 56), dateLabel, NewLabel("Time", 154, 60, 46),
@@ -281,7 +281,6 @@ namespace Ralralin
             splitContainer.Panel1MinSize = 190;
             splitContainer.Panel1.Controls.AddRange(new Control[] { photoBox, folderDropTarget, capturePanel, previewPictureBox, referencePanel, hiddenPanel });
             splitContainer.Panel2.Controls.Add(mixModesStrip);
-            splitContainer.Panel2.Controls.Add(toolStrip1);
             splitContainer.Panel2.BackColor = SystemColors.ControlDark;
 
             videoTrackBar = new TimeTrackBar();
@@ -317,6 +316,7 @@ namespace Ralralin
             toolStripContainer.ContentPanel.Controls.Add(splitContainer);
             toolStripContainer.ContentPanel.Controls.Add(headerPanel);
             toolStripContainer.ContentPanel.Controls.Add(footerPanel);
+            toolStripContainer.ContentPanel.Controls.Add(toolStrip1);
 
             fileNameLabel = new ToolStripStatusLabel();
             statusLabel = new ToolStripStatusLabel();

@@ -7,8 +7,8 @@ using Ralralin.Pref;
 namespace Ralralin
 {
     /// <summary>
-    /// The layout of the video panels: a grid in the video area (the second panel of the split container, under its
-    /// strips), filled row by row, or column by column when the vertical axis comes first.
+    /// The layout of the video panels: a grid in the video area (the second panel of the split container, under the
+    /// mixing-mode strip), filled row by row, or column by column when the vertical axis comes first.
     /// </summary>
     public partial class CameraMixForm
     {
@@ -18,7 +18,7 @@ namespace Ralralin
         {
             get
             {
-                int top = toolStrip1.Height + mixModesStrip.Height;
+                int top = mixModesStrip.Height;
                 return new Rectangle(0, top, splitContainer.Panel2.ClientSize.Width, Math.Max(1, splitContainer.Panel2.ClientSize.Height - top));
             }
         }
