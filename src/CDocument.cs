@@ -268,7 +268,8 @@ namespace Ralralin
         }
 
         /// <summary>
-        /// Moves the videos into the folder of a test file, under the test's name: test.cmx gets test_1.avi, test_2.avi...
+        /// Puts the videos into the folder of a test file, under the test's name: test.cmx gets test_1.avi, test_2.avi...
+        /// A new recording's temporary videos are moved; a saved test's videos are copied, so that test keeps them.
         /// </summary>
         public void MoveVideosBeside(string testFileName)
         {
@@ -280,7 +281,10 @@ namespace Ralralin
                 {
                     if (File.Exists(target))
                         File.Delete(target);
-                    File.Move(videoFiles[i], target);
+                    if (NewDocRecorded)
+                        File.Move(videoFiles[i], target);
+                    else
+                        File.Copy(videoFiles[i], target);
                 }
                 videoFiles[i] = target;
             }

@@ -75,17 +75,19 @@ namespace Ralralin
             ignoreValueChanged = true;
             RefreshDocumentView();
             ignoreValueChanged = false;
+            // Showing the test's photo marks it as set, which is no change of the test.
+            document.SetChanged(false);
             EnableControls(true);
             return true;
         }
 
         /// <summary>
-        /// Saves the test in its file; a test without file asks one, or without alerts takes the next name of the
-        /// capture options.
+        /// Saves the test in its file; a test without file, or a new recording, asks one, or without alerts takes
+        /// the next name of the capture options.
         /// </summary>
         public bool Save(bool skipAlerts)
         {
-            string fileName = document.FileName ?? (skipAlerts ? CaptOptionsForm.NextCmxFileName : AskTestFileName());
+            string fileName = (document.NewDocRecorded ? null : document.FileName) ?? (skipAlerts ? CaptOptionsForm.NextCmxFileName : AskTestFileName());
             return fileName != null && DoSaveAs(fileName);
         }
 
