@@ -171,9 +171,16 @@ namespace Ralralin
             base.OnFormClosing(e);
         }
 
+        /// <summary>
+        /// The play keys act unless a text field has the focus; the focused control is sought inside the tool strip
+        /// container, which is the form's ActiveControl.
+        /// </summary>
         protected override void OnKeyPress(KeyPressEventArgs e)
         {
-            if (!(ActiveControl is TextBoxBase) && !(ActiveControl is NumericUpDown))
+            Control focused = ActiveControl;
+            while (focused is ContainerControl && !(focused is NumericUpDown) && ((ContainerControl)focused).ActiveControl != null)
+                focused = ((ContainerControl)focused).ActiveControl;
+            if (!(focused is TextBoxBase) && !(focused is NumericUpDown))
                 DoOnKeyPress(e);
             base.OnKeyPress(e);
         }
@@ -302,7 +309,9 @@ namespace Ralralin
             capturePanel.Enabled = enable && !captureStillMode;
             playbackPanel.Enabled = enable && captureStillMode && document.NbVideo > 0;
             playModeButton.Checked = captureStillMode;
-            measureDropDown.Enabled = addTimeEventButton.Enabled = importTimeEventsButton.Enabled = enable && captureStillMode && document.NbVideo > 0;
+            measureDropDown.Enabled = importTimeEventsButton.Enabled = enable && captureStillMode && document.NbVideo > 0;
+            // In capture mode a time event is added while recording.
+            addTimeEventButton.Enabled = enable && (!captureStillMode || document.NbVideo > 0);
             bsMixModes.Enabled = mixingDropDown.Enabled = enable && captureStillMode && document.NbVideo > 1;
             saveButton.Enabled = saveAsButton.Enabled = document.VideoFilesPresent;
             UpdateUndoItems();

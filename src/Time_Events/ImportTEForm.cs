@@ -103,6 +103,8 @@ namespace Ralralin.Time_Events
                 Propose((left ? TimeEventsStepTypes.leftStart : TimeEventsStepTypes.rightStart).ToString() + number, step.StartTime);
                 Propose((left ? TimeEventsStepTypes.leftEnd : TimeEventsStepTypes.rightEnd).ToString() + number, step.EndTime);
             }
+            // Mono draws the last item added to a shown list as unchecked until it is painted again.
+            eventsList.Invalidate();
         }
 
         private void Propose(string name, double time)
