@@ -501,8 +501,7 @@ namespace Ralralin
         /// </summary>
         public void UpdateTEsImages()
         {
-            // Saves the current time so playback can be put back after visiting each event. The
-            // restore below uses currentTime, not t.
+            // Saves the current time so playback can be put back after visiting each event.
             double t = GetCurrentTime();
             int i = -1;
 
@@ -515,10 +514,10 @@ namespace Ralralin
                 // Waits an extra 100 ms on the UI thread after positioning so the players can show
                 // the frame before it is grabbed.
                 System.Threading.Thread.Sleep(100);
-                UpdateTEImages(te);
+                UpdateTEImages(te, false);
             }
 
-            SetCurrentTime(currentTime);
+            SetCurrentTime(t);
         }
 
         /// <summary>

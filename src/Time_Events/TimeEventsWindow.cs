@@ -102,9 +102,12 @@ namespace Ralralin.Time_Events
             filling = false;
         }
 
+        /// <summary>
+        /// Only the user's choice moves the videos: Mono selects the first row by itself when the window shows.
+        /// </summary>
         private void OnSelectionChanged(object sender, System.EventArgs e)
         {
-            if (filling || grid.SelectedRows.Count == 0 || Launcher.Bootstrap2.MainCameraMixForm == null)
+            if (filling || !grid.Focused || grid.SelectedRows.Count == 0 || Launcher.Bootstrap2.MainCameraMixForm == null)
                 return;
             Launcher.Bootstrap2.MainCameraMixForm.SetCurrentTime(document.itsTimeEventArray[grid.SelectedRows[0].Index].Time);
         }
