@@ -177,13 +177,13 @@ namespace Ralralin
             printButton = NewButton("Print", OnPrintClick);
             serverButton = NewButton("RemoteControl", OnServerClick);
             mainToolStrip = new ToolStrip();
-            mainToolStrip.Items.AddRange(new ToolStripItem[] { playModeButton, addTimeEventButton, measureDropDown });
+            mainToolStrip.Items.AddRange(new ToolStripItem[] { playModeButton, measureDropDown });
 
             playPauseButton = NewButton("VerticalAxisFirst", PlayPauseClick);
             playPauseButton.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             sizeDropDown = new ToolStripDropDownButton(Utilities.GetString("SizeMode"));
             secondaryToolStrip = new ToolStrip();
-            secondaryToolStrip.Items.AddRange(new ToolStripItem[] { playPauseButton, sizeDropDown, showMeasuresButton, importTimeEventsButton });
+            secondaryToolStrip.Items.AddRange(new ToolStripItem[] { playPauseButton, sizeDropDown, addTimeEventButton, showMeasuresButton, importTimeEventsButton });
 
             dateLabel = NewLabel("", 60, 60, 90);
             timeLabel = NewLabel("", 200, 60, 80);

@@ -110,10 +110,14 @@ namespace Ralralin
             int minHeight = ClientSize.Height - splitContainer.Panel1.ClientSize.Height + capturePanel.Bottom;
             bool saved = isRebuilding;
             isRebuilding = true;
-            ClientSize = new Size(Math.Max(640, Math.Min(screen.Width - border.Width, reducedClientSize.Width)),
+            // Never so narrow that the secondary tool strip, placed after the main one, wraps.
+            int minWidth = secondaryToolStrip.Left + secondaryToolStrip.PreferredSize.Width + 20;
+            ClientSize = new Size(Math.Max(minWidth, Math.Min(screen.Width - border.Width, reducedClientSize.Width)),
                 Math.Max(minHeight, Math.Min(screen.Height - border.Height, reducedClientSize.Height)));
             isRebuilding = saved;
             lastClientSize = ClientSize;
+            // Mono lays the joined tool strips out again when the window resizes.
+            PositionToolStrips(Preferences.Generalities.ToolStripsPosition);
         }
 
         /// <summary>

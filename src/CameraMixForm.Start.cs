@@ -136,6 +136,10 @@ namespace Ralralin
             for (int i = 0; i < Enum.GetValues(typeof(MixingModes)).Length; i++)
                 mimageList16.Images.Add(new Bitmap(16, 16));
             bsMixModes.ThemedImage = new Bitmap(mimageList16.Images[0]);
+            // The measure modes' art is missing: blank pictures of its size, which the drop-down shows.
+            foreach (ToolStripItem item in measureDropDown.DropDownItems)
+                item.Image = new Bitmap(16, 16);
+            measureDropDown.Image = measureNoneMenuItem.Image;
             foreach (SizeRatios mode in Enum.GetValues(typeof(SizeRatios)))
             {
                 SizeRatios sizeRatio = mode;

@@ -86,6 +86,7 @@ namespace Ralralin.Time_Events
                 DataGridViewImageColumn column = new DataGridViewImageColumn();
                 column.HeaderText = Utilities.GetString("Video") + " " + (i + 1);
                 column.ImageLayout = DataGridViewImageCellLayout.Zoom;
+                column.DefaultCellStyle.NullValue = null;
                 grid.Columns.Add(column);
             }
             grid.RowTemplate.Height = showImages ? 60 : 22;
