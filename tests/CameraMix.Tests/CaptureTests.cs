@@ -2,7 +2,6 @@ using System;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -17,16 +16,6 @@ namespace CameraMix.Tests
     /// </summary>
     public class CaptureTests
     {
-        private static T Field<T>(CameraMixForm form, string name)
-        {
-            return (T)typeof(CameraMixForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-        }
-
-        private static object Call(CameraMixForm form, string method, params object[] args)
-        {
-            return typeof(CameraMixForm).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, args);
-        }
-
         private static bool HasAudio(string aviFile)
         {
             return Encoding.ASCII.GetString(File.ReadAllBytes(aviFile)).Contains("auds");
@@ -79,7 +68,7 @@ namespace CameraMix.Tests
             using (FormFixture fixture = new FormFixture())
             {
                 // Four cameras in the preferences, two stand-in devices.
-                NumericUpDown count = Field<NumericUpDown>(fixture.Form, "cameraCountUpDown");
+                NumericUpDown count = FormFixture.Field<NumericUpDown>(fixture.Form, "cameraCountUpDown");
                 Assert.Equal(2, count.Maximum);
                 Assert.Equal(2, fixture.Form.VideoPanelsCount);
 
@@ -90,14 +79,14 @@ namespace CameraMix.Tests
                     fixture.Form.VideoPanels.Select(panel => panel.VideoCaptureGraph.DeviceName));
 
                 // Without settings kept for it, a camera takes a device the others do not use, or none is left.
-                Field<System.Collections.IList>(fixture.Form, "cameraSettingsList").Clear();
-                StringCollection used = Field<StringCollection>(fixture.Form, "excludeDuplicatedDevices");
+                FormFixture.Field<System.Collections.IList>(fixture.Form, "cameraSettingsList").Clear();
+                StringCollection used = FormFixture.Field<StringCollection>(fixture.Form, "excludeDuplicatedDevices");
                 used.Clear();
                 used.AddRange(new[] { "Stand-in camera 1", "Stand-in camera 2" });
                 object[] args = { 0, null };
-                Assert.Null(Call(fixture.Form, "ResolveDeviceName", args));
+                Assert.Null(FormFixture.Call(fixture.Form, "ResolveDeviceName", args));
                 used.Remove("Stand-in camera 2");
-                Assert.Equal("Stand-in camera 2", Call(fixture.Form, "ResolveDeviceName", args));
+                Assert.Equal("Stand-in camera 2", FormFixture.Call(fixture.Form, "ResolveDeviceName", args));
             }
         }
 
@@ -107,7 +96,7 @@ namespace CameraMix.Tests
             using (FormFixture fixture = new FormFixture())
             {
                 Assert.EndsWith("MC_PRO_a0.avi", fixture.Form.GetTemporaryAviFileName(0));
-                Call(fixture.Form, "OnAudioToggleClicked", fixture.Form, EventArgs.Empty);
+                FormFixture.Call(fixture.Form, "OnAudioToggleClicked", fixture.Form, EventArgs.Empty);
                 fixture.Record();
 
                 CDocument document = fixture.Form.CurrentDocument;

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using Ralralin;
 using Ralralin.Measure;
@@ -69,8 +68,7 @@ namespace CameraMix.Tests
                         File.WriteAllText(file, "");
 
                     DataObject data = new DataObject(DataFormats.FileDrop, new[] { root });
-                    typeof(CameraMixForm).GetMethod("HandleFolderDrop", BindingFlags.NonPublic | BindingFlags.Instance)
-                        .Invoke(fixture.Form, new object[] { null, new DragEventArgs(data, 0, 0, 0, DragDropEffects.Link, DragDropEffects.Link) });
+                    FormFixture.Call(fixture.Form, "HandleFolderDrop", null, new DragEventArgs(data, 0, 0, 0, DragDropEffects.Link, DragDropEffects.Link));
                     Assert.Equal(root, fixture.Form.DefaultFolderPath);
 
                     Func<string[], string[]> names = paths => paths.Select(p => p.Substring(root.Length + 1)).OrderBy(p => p).ToArray();

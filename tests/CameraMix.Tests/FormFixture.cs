@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Ralralin;
@@ -60,6 +61,22 @@ namespace CameraMix.Tests
         {
             Form.StartRecording(null);
             PumpUntil(() => Form.PlayingMode && Form.NbVideo > 0);
+        }
+
+        /// <summary>
+        /// A private field of an object of the program.
+        /// </summary>
+        public static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        }
+
+        /// <summary>
+        /// Runs a private method of an object of the program.
+        /// </summary>
+        public static object Call(object owner, string method, params object[] args)
+        {
+            return owner.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(owner, args);
         }
 
         public void Dispose()

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
-using System.Reflection;
 using System.Windows.Forms;
 using Ralralin;
 using Xunit;
@@ -14,14 +13,9 @@ namespace CameraMix.Tests
     /// </summary>
     public class PhotoTests
     {
-        private static T Field<T>(CameraMixForm form, string name)
-        {
-            return (T)typeof(CameraMixForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-        }
-
         private static void Handle(CameraMixForm form, string handler, EventArgs e)
         {
-            typeof(CameraMixForm).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { form, e });
+            FormFixture.Call(form, handler, form, e);
         }
 
         private static Bitmap Square(Color color)
@@ -48,8 +42,8 @@ namespace CameraMix.Tests
         {
             using (FormFixture fixture = new FormFixture())
             {
-                ToolStripButton undo = Field<ToolStripButton>(fixture.Form, "undoButton");
-                ToolStripButton redo = Field<ToolStripButton>(fixture.Form, "redoButton");
+                ToolStripButton undo = FormFixture.Field<ToolStripButton>(fixture.Form, "undoButton");
+                ToolStripButton redo = FormFixture.Field<ToolStripButton>(fixture.Form, "redoButton");
                 fixture.Form.SetPhoto(Square(Color.Red));
                 Assert.Equal(new Size(32, 24), fixture.Form.Photo.Size);
                 Assert.True(fixture.Form.CurrentDocument.PhotoPresent);
@@ -78,7 +72,7 @@ namespace CameraMix.Tests
                 Assert.False(fixture.Form.CurrentDocument.PhotoPresent);
                 Assert.Equal(new Size(160, 120), fixture.Form.Photo.Size);
 
-                Field<ToolStripButton>(fixture.Form, "undoButton").PerformClick();
+                FormFixture.Field<ToolStripButton>(fixture.Form, "undoButton").PerformClick();
                 Assert.True(fixture.Form.CurrentDocument.PhotoPresent);
                 Assert.Equal(new Size(32, 24), fixture.Form.Photo.Size);
             }
@@ -96,12 +90,12 @@ namespace CameraMix.Tests
 
                 Drop(fixture.Form, image);
                 Assert.Equal(Color.Blue.ToArgb(), ((Bitmap)fixture.Form.Photo).GetPixel(5, 5).ToArgb());
-                Field<ToolStripButton>(fixture.Form, "undoButton").PerformClick();
+                FormFixture.Field<ToolStripButton>(fixture.Form, "undoButton").PerformClick();
                 Assert.False(fixture.Form.CurrentDocument.PhotoPresent);
 
                 Drop(fixture.Form, text);
                 Assert.False(fixture.Form.CurrentDocument.PhotoPresent);
-                Assert.False(Field<ToolStripButton>(fixture.Form, "undoButton").Enabled);
+                Assert.False(FormFixture.Field<ToolStripButton>(fixture.Form, "undoButton").Enabled);
             }
         }
 
@@ -122,7 +116,7 @@ namespace CameraMix.Tests
                 Assert.True(fixture.Form.CurrentDocument.PhotoPresent);
                 Assert.False(fixture.Form.CurrentDocument.GetChanged());
                 Assert.Equal(new Size(640, 480), fixture.Form.Photo.Size);
-                Assert.False(Field<ToolStripButton>(fixture.Form, "undoButton").Enabled);
+                Assert.False(FormFixture.Field<ToolStripButton>(fixture.Form, "undoButton").Enabled);
             }
         }
     }

@@ -14,11 +14,6 @@ namespace CameraMix.Tests
 {
     public class PlayTests
     {
-        private static object Field(object owner, string name)
-        {
-            return typeof(CameraMixForm).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
-        }
-
         /// <summary>
         /// The frame count of an AVI file, read from its main header (dwTotalFrames at byte 48).
         /// </summary>
@@ -72,7 +67,7 @@ namespace CameraMix.Tests
                 int shortest = Math.Min(FrameCount(videos[0]), FrameCount(videos[1]));
                 double period = fixture.Form.CurrentDocument.FramePeriod;
                 Assert.Equal(longest * period, fixture.Form.CurrentDocument.Duration, 3);
-                TimeTrackBar slider = (TimeTrackBar)Field(fixture.Form, "videoTrackBar");
+                TimeTrackBar slider = (TimeTrackBar)FormFixture.Field<object>(fixture.Form, "videoTrackBar");
                 Assert.Equal(0, slider.LeftLimitValue);
                 Assert.Equal(shortest - 1, slider.RightLimitValue);
 
@@ -109,8 +104,8 @@ namespace CameraMix.Tests
                     typeof(CameraMixForm).GetField("mCurMixingMode", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(fixture.Form, expected[i, 0]);
                     fixture.Form.GetMixingSubMode();
                     Assert.Equal(expected[i, 1], fixture.Form.CurrMainMode);
-                    Assert.Equal(expected[i, 2], Field(fixture.Form, "subMode"));
-                    Assert.Equal(expected[i, 3], Field(fixture.Form, "mNuMosaicVideo"));
+                    Assert.Equal(expected[i, 2], FormFixture.Field<object>(fixture.Form, "subMode"));
+                    Assert.Equal(expected[i, 3], FormFixture.Field<object>(fixture.Form, "mNuMosaicVideo"));
                 }
             }
         }

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.ServiceModel;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -16,14 +15,9 @@ namespace CameraMix.Tests
     /// </summary>
     public class RemoteTests
     {
-        private static T Field<T>(ServerForm server, string name)
-        {
-            return (T)typeof(ServerForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
-        }
-
         private static void Click(ServerForm server, string handler)
         {
-            typeof(ServerForm).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(server, new object[] { server, EventArgs.Empty });
+            FormFixture.Call(server, handler, server, EventArgs.Empty);
         }
 
         /// <summary>
@@ -33,8 +27,8 @@ namespace CameraMix.Tests
         {
             ServerForm server = new ServerForm();
             server.Show();
-            Field<RadioButton>(server, tcp ? "rbnUseTCP" : "rbnUseNamedPipes").Checked = true;
-            Field<ComboBox>(server, "cmbAddresses").SelectedIndex = 0;
+            FormFixture.Field<RadioButton>(server, tcp ? "rbnUseTCP" : "rbnUseNamedPipes").Checked = true;
+            FormFixture.Field<ComboBox>(server, "cmbAddresses").SelectedIndex = 0;
             Click(server, "OnStartMagicStudioServer");
             return server;
         }
@@ -72,7 +66,7 @@ namespace CameraMix.Tests
                     Assert.False(Remote(service, s => s.SuppressMeasure("toe")));
                     using (Image image = Image.FromStream(new MemoryStream(Remote(service, s => s.GetImage(1)))))
                         Assert.Equal(640, image.Width);
-                    Assert.Contains(Field<ListBox>(server, "cmbHistory").Items.Cast<object>(), item => item.ToString().Contains("[test] CreateTimeEvent heel"));
+                    Assert.Contains(FormFixture.Field<ListBox>(server, "cmbHistory").Items.Cast<object>(), item => item.ToString().Contains("[test] CreateTimeEvent heel"));
                 }
                 finally
                 {
@@ -89,9 +83,9 @@ namespace CameraMix.Tests
             using (FormFixture fixture = new FormFixture())
             {
                 ServerForm server = StartServer(false);
-                ListBox history = Field<ListBox>(server, "cmbHistory");
+                ListBox history = FormFixture.Field<ListBox>(server, "cmbHistory");
                 Assert.Equal("[Named Pipes Mode] CameraMix Server Started...", history.Items[history.Items.Count - 1].ToString());
-                Assert.False(Field<ComboBox>(server, "cmbAddresses").Enabled);
+                Assert.False(FormFixture.Field<ComboBox>(server, "cmbAddresses").Enabled);
                 Click(server, "OnStopMagicStudioServer");
                 server.Close();
             }

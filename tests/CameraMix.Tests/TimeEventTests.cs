@@ -1,7 +1,6 @@
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using Ralralin;
 using Ralralin.Document_Forms.Pressures;
@@ -110,7 +109,7 @@ namespace CameraMix.Tests
                     }
                 };
                 timer.Start();
-                typeof(CameraMixForm).GetMethod("ImportTimeEvents", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(fixture.Form, null);
+                FormFixture.Call(fixture.Form, "ImportTimeEvents");
 
                 TimeEventArray timeEvents = fixture.Form.CurrentDocument.itsTimeEventArray;
                 Assert.Equal(new[] { "rightStart1 50", "rightEnd1 150" }, NamesAndTimes(timeEvents));
