@@ -77,8 +77,6 @@ namespace Ralralin
             // Showing the test's photo marks it as changed: the test just opened is not.
             document.SetChanged(false);
             ignoreValueChanged = false;
-            // Showing the test's photo marks it as set, which is no change of the test.
-            document.SetChanged(false);
             EnableControls(true);
             return true;
         }
