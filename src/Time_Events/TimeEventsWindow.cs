@@ -12,6 +12,7 @@ namespace Ralralin.Time_Events
     public class TimeEventsWindow : Form
     {
         private static bool showImages = true;
+        private static Image noImage = new Bitmap(1, 1);
 
         private DataGridView grid = new DataGridView();
         private CheckBox showImagesCheckBox = new CheckBox();
@@ -86,7 +87,6 @@ namespace Ralralin.Time_Events
                 DataGridViewImageColumn column = new DataGridViewImageColumn();
                 column.HeaderText = Utilities.GetString("Video") + " " + (i + 1);
                 column.ImageLayout = DataGridViewImageCellLayout.Zoom;
-                column.DefaultCellStyle.NullValue = null;
                 grid.Columns.Add(column);
             }
             grid.RowTemplate.Height = showImages ? 60 : 22;
@@ -96,7 +96,7 @@ namespace Ralralin.Time_Events
                 row[0] = timeEvent.Name;
                 row[1] = Utilities.GetTimeString(timeEvent.Time, Pref.Preferences.Play.TimeFormat);
                 for (int i = 0; i < nbImages; i++)
-                    row[2 + i] = (i < timeEvent.ImagesCount) ? timeEvent.GetImage(i) : null;
+                    row[2 + i] = ((i < timeEvent.ImagesCount) ? timeEvent.GetImage(i) : null) ?? noImage;
                 grid.Rows.Add(row);
             }
             grid.ClearSelection();
