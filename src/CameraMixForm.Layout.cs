@@ -86,10 +86,12 @@ namespace Ralralin
         }
 
         /// <summary>
-        /// The window size whose video area holds the arranged panels exactly; true when it is not the present one.
+        /// Arranges the panels and computes the window size whose video area holds them exactly; true when it is not
+        /// the present one.
         /// </summary>
         private bool ComputeReducedForm()
         {
+            ArrangeVideoPanels();
             Size grid = GridOf(videoPanels.Count);
             Size cell = CellSize();
             Rectangle area = VideoArea;

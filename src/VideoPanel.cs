@@ -336,6 +336,7 @@ namespace Ralralin
                 player = value;
                 zoomRect = nativeRect = new Rectangle(new Point(0, 0), player.GetVideoSize());
                 zoomFactor = 1;
+                pointedStream = 0;
 
                 captureGraph = null;
 

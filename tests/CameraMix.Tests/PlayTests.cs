@@ -111,6 +111,34 @@ namespace CameraMix.Tests
         }
 
         [Fact]
+        public void AfterAMixingModeFlipsActOnTheVideoAndTheSingleViewGivesAllVideosBack()
+        {
+            using (FormFixture fixture = new FormFixture())
+            {
+                fixture.Record();
+                CameraMixForm form = fixture.Form;
+                FormFixture.Call(form, "OnMixingModeSelected", null, new ImageListPopupEventArgs(1));
+                VideoPanel panel = (VideoPanel)form.VideoPanels[0];
+                // The mouse over the mixer's second video.
+                Assert.Equal(1, FormFixture.Call(panel, "GetPointedStream", new Point(panel.Width * 3 / 4, panel.Height * 3 / 4)));
+                FormFixture.Call(form, "OnMixingModeSelected", null, new ImageListPopupEventArgs(0));
+                // A mode change starts the videos.
+                form.PauseVideo();
+                panel = (VideoPanel)form.VideoPanels[0];
+                FormFixture.Call(panel, "OnPlayerFlipHorizontalClick", null, EventArgs.Empty);
+                Assert.True(panel.VideoPlayer.IsFlipHorizontally(0));
+                for (int round = 0; round < 2; round++)
+                {
+                    form.OnVideoPlayerDoubleClic(1);
+                    form.OnVideoPlayerDoubleClic(1);
+                    Control first = (Control)form.VideoPanels[0], second = (Control)form.VideoPanels[1];
+                    Assert.False(first.Bounds.IntersectsWith(second.Bounds));
+                    Assert.True(first.Parent.ClientRectangle.Contains(Rectangle.Union(first.Bounds, second.Bounds)));
+                }
+            }
+        }
+
+        [Fact]
         public void SliderSamplesAreFramePeriods()
         {
             double period = VidSliderValue.Period;
