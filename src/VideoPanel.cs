@@ -340,6 +340,8 @@ namespace Ralralin
 
                 captureGraph = null;
 
+                if (ContextMenuStrip != null)
+                    ContextMenuStrip.Items.Clear();
                 ContextMenuStrip = null;
                 if (ownContextMenu != null && ownsContextMenu)
                 {

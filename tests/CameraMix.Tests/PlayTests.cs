@@ -117,14 +117,21 @@ namespace CameraMix.Tests
             {
                 fixture.Record();
                 CameraMixForm form = fixture.Form;
-                FormFixture.Call(form, "OnMixingModeSelected", null, new ImageListPopupEventArgs(1));
                 VideoPanel panel = (VideoPanel)form.VideoPanels[0];
+                panel.ContextMenuStrip.Show(Point.Empty);
+                panel.ContextMenuStrip.Close();
+                FormFixture.Call(form, "OnMixingModeSelected", null, new ImageListPopupEventArgs(1));
+                panel = (VideoPanel)form.VideoPanels[0];
                 // The mouse over the mixer's second video.
                 Assert.Equal(1, FormFixture.Call(panel, "GetPointedStream", new Point(panel.Width * 3 / 4, panel.Height * 3 / 4)));
                 FormFixture.Call(form, "OnMixingModeSelected", null, new ImageListPopupEventArgs(0));
                 // A mode change starts the videos.
                 form.PauseVideo();
                 panel = (VideoPanel)form.VideoPanels[0];
+                // The flip item, shown once in the dropped menu, is drawn in the new one.
+                panel.ContextMenuStrip.Show(Point.Empty);
+                Assert.True(FormFixture.Field<ToolStripMenuItem>(panel, "playerFlipHorizMenuItem").Visible);
+                panel.ContextMenuStrip.Close();
                 FormFixture.Call(panel, "OnPlayerFlipHorizontalClick", null, EventArgs.Empty);
                 Assert.True(panel.VideoPlayer.IsFlipHorizontally(0));
                 for (int round = 0; round < 2; round++)
