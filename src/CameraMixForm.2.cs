@@ -209,7 +209,10 @@ namespace Ralralin
                 string deviceName = ResolveDeviceName(num, out settings);
 
                 if (deviceName == null)
+                {
+                    iPanel.Dispose();
                     return -1;
+                }
 
                 iPanel.BackColor = System.Drawing.Color.Black;
                 gh = new VideoCaptureGraph((Control)iPanel, Preferences.Capture.CaptureRendererType, num);
@@ -272,9 +275,9 @@ namespace Ralralin
                     iPanel.VideoCaptureGraph = gh;
 
                     string videoName = GetTemporaryAviFileName(num);
-                    // Inserting at num keeps videoFileNames aligned with the camera index. This
-                    // requires entries 0..num-1 to be present already.
-                    videoFileNames.Insert(num, videoName);
+                    // Inserting at num keeps videoFileNames aligned with the camera index; after a
+                    // camera that failed and left no name, the name goes to the end.
+                    videoFileNames.Insert(Math.Min(num, videoFileNames.Count), videoName);
 
                     hr = gh.SetFileName(videoName);
                     CheckGraphResult(hr, deviceName);
@@ -310,10 +313,11 @@ namespace Ralralin
             {
                 System.Windows.Forms.MessageBox.Show(e.Message, Utilities.GetString("video_device_error"),
                           MessageBoxButtons.OK, MessageBoxIcon.Error);
-                // On any exception the graph and panel are disposed and hr is returned unchanged,
-                // possibly still 0.
+                // On any exception the graph and panel are disposed and a failure is returned,
+                // -1 when the steps before had succeeded.
                 if (gh != null) gh.Dispose();
                 if (iPanel != null) iPanel.Dispose();
+                if (hr == 0) hr = -1;
             }
             return hr;
         }
@@ -523,7 +527,7 @@ namespace Ralralin
                     panel.VideoCaptureGraph = gh;
 
                     string videoName = GetTemporaryAviFileName(num);
-                    videoFileNames.Insert(num, videoName);
+                    videoFileNames.Insert(Math.Min(num, videoFileNames.Count), videoName);
                     // When force_capture is true, a preview plus file graph is rendered. Otherwise
                     // a capture-only graph is built and the panel is refreshed on a timer using
                     // RefreshPeriod.
@@ -582,7 +586,8 @@ namespace Ralralin
 
         private void ReconnectAllGraphs(bool destroyGraphIfCreated)
         {
-            for (int i = 0; i < m_videoCaptureGraph.Count; ++i)
+            // From the end, so a graph that fails and leaves the list moves no graph still to do.
+            for (int i = m_videoCaptureGraph.Count - 1; i >= 0; --i)
             {
                 ReconnectGraph(i, destroyGraphIfCreated);
             }
@@ -640,7 +645,11 @@ namespace Ralralin
             {
                 System.Windows.Forms.MessageBox.Show(this, e.Message, Utilities.GetString("video_device_error"),
                           MessageBoxButtons.OK, MessageBoxIcon.Error);
-                if (gh != null) gh.Dispose();
+                if (gh != null)
+                {
+                    m_videoCaptureGraph.Remove(gh);
+                    gh.Dispose();
+                }
                 if (panel != null)
                 {
                     this.videoPanels.Remove(panel);
@@ -655,7 +664,7 @@ namespace Ralralin
             // A non-zero HRESULT is turned into an exception so the callers' catch blocks perform
             // the cleanup.
             if (hr != 0)
-                throw new Exception(Utilities.GetString("device_error_of") + deviceName + ":" + BioDSLib.Utilities.GetErrorMessage(hr) + "devicelist_is");
+                throw new Exception(Utilities.GetString("device_error_of") + deviceName + ":" + BioDSLib.Utilities.GetErrorMessage(hr) + Utilities.GetString("devicelist_is"));
         }
 
         void adjustPanelTo4_3()
@@ -687,7 +696,10 @@ namespace Ralralin
                         m_videoCaptureGraph[i].Dispose();
                         m_videoCaptureGraph.RemoveAt(i);
                         this.splitContainer.Panel2.Controls.Remove(this.videoPanels[i] as Control);
+                        this.videoPanels[i].Dispose();
                         this.videoPanels.RemoveAt(i);
+                        // The camera records no more, so its file name leaves the test's videos.
+                        if (i < videoFileNames.Count) videoFileNames.RemoveAt(i);
                     }
                 }
                 else
@@ -707,7 +719,8 @@ namespace Ralralin
                         }
                         else
                         {
-                            m_videoCaptureGraph[i].DoAction(BioDSLib.dsConst.MC_Preview, 0);
+                            // The new graph is the last one; earlier failures leave fewer graphs than i.
+                            m_videoCaptureGraph[m_videoCaptureGraph.Count - 1].DoAction(BioDSLib.dsConst.MC_Preview, 0);
                         }
                     }
                 }

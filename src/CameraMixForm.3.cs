@@ -533,9 +533,9 @@ namespace Ralralin
                         c.Lock();
                     // Volumes are saved before the players are disposed so that the rebuilt
                     // players get them back. In mixing mode each mixer input is mapped back to its
-                    // 1-based video identifier.
+                    // 1-based video identifier; the one player of the single view is its video's.
                     if (mCurMixingMode == MixingModes.None)
-                        mPlayersVolume[cmpVid] = videoPlayers[cmpVid].GetUnmutedVolume(0);
+                        mPlayersVolume[(mLastFullScreenSelectedVideo >= 0) ? mLastFullScreenSelectedVideo : cmpVid] = videoPlayers[cmpVid].GetUnmutedVolume(0);
                     else
                     {
                         int count = videoPlayers[0].CountOfSources;

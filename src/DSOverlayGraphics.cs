@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Runtime.InteropServices;
 
 namespace Ralralin
 {
@@ -51,9 +52,16 @@ namespace Ralralin
 
         public override void DrawString(string text, Font font, SolidBrush brush, float x, float y)
         {
-            // The font is converted to a native GDI font handle on every call.
-            videoPlayer.DrawString(text, font.ToHfont(), brush.Color, x, y);
+            // The font is converted to a native GDI font handle on every call. On Windows that is a
+            // new GDI object, deleted once drawn; elsewhere it is the font's own handle.
+            IntPtr hfont = font.ToHfont();
+            videoPlayer.DrawString(text, hfont, brush.Color, x, y);
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                DeleteObject(hfont);
         }
+
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
 
         public override SizeF MeasureString(string text, Font font)
         {

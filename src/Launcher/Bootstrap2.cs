@@ -158,9 +158,11 @@ static void SaveSettings()
 				if (System.IO.File.Exists(aFileName))
 				{
 					// The existing file is kept aside as .tmp so a failed write can be rolled back
-					// in the finally block.
+					// in the finally block, which rolls back only once it is there; a .tmp left by
+					// an interrupted save gives way to it.
+					System.IO.File.Delete(aFileName + ".tmp");
+					System.IO.File.Move(aFileName, aFileName + ".tmp");
 					aTmpFileName = aFileName + ".tmp";
-					System.IO.File.Move(aFileName, aTmpFileName);
 				}
 				System.Xml.XmlWriterSettings aSettings = new System.Xml.XmlWriterSettings();
 				aSettings.Indent = true;

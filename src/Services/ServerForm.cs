@@ -196,6 +196,7 @@ namespace Ralralin.Services
                 if (ServiceHost != null)
                 {
                     if (ServiceHost.State == CommunicationState.Opened) ServiceHost.Close();
+                    else ServiceHost.Abort();
                     ServiceHost = null;
                 }
                 cmbHistory.Items.Add(e.Message);

@@ -77,6 +77,8 @@ namespace CameraMix.Tests
                 count.Value = 2;
                 Assert.Equal(new[] { "Stand-in camera 1", "Stand-in camera 2" },
                     fixture.Form.VideoPanels.Select(panel => panel.VideoCaptureGraph.DeviceName));
+                fixture.Record();
+                Assert.Equal(2, fixture.Form.CurrentDocument.NbVideo);
 
                 // Without settings kept for it, a camera takes a device the others do not use, or none is left.
                 FormFixture.Field<System.Collections.IList>(fixture.Form, "cameraSettingsList").Clear();
