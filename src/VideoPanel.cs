@@ -188,8 +188,8 @@ namespace Ralralin
         }
 
         /// <summary>
-        /// Subscribes to the host's current document only when it has changed. The handler of the
-        /// previous document is not removed here.
+        /// Subscribes to the host's current document only when it has changed, after leaving the
+        /// previous document.
         /// </summary>
         public void UpdateDoc
         ()
@@ -197,6 +197,8 @@ namespace Ralralin
             CDocument doc = hostForm.Document;
             if (document != doc)
             {
+                if (document != null)
+                    document.docChangeDlg -= docChangeHandler;
                 document = doc;
                 docChangeHandler = new docChangeDlg(DocChanged);
                 document.docChangeDlg += docChangeHandler;
@@ -349,7 +351,7 @@ namespace Ralralin
                     ownContextMenu = null;
                     pressurePathsMenuItem = null;
                 }
-                ContextMenuStrip = initPlayerContextMenu(null, false);
+                ContextMenuStrip = ownContextMenu = initPlayerContextMenu(null, false);
 
                 // With several videos the tooltip shows how to click a video. The text changes
                 // once a target video for filling has been chosen.
@@ -389,7 +391,8 @@ namespace Ralralin
                 if (captureGraph != null)
                     zoomRect = nativeRect = new Rectangle(new Point(0, 0), captureGraph.GetVideoSize());
 
-                hostForm.ToolTip.SetToolTip(this, null);
+                if (hostForm.ToolTip != null)
+                    hostForm.ToolTip.SetToolTip(this, null);
             }
         }
 
@@ -570,7 +573,8 @@ namespace Ralralin
                 enforceVerticalPressures = value;
 
                 leftPressureLines = rightPressureLines = null;
-                leftEndPaths = rightEndPaths = null;
+                clearGPaths(ref leftEndPaths);
+                clearGPaths(ref rightEndPaths);
                 Refresh();
             }
         }
@@ -905,9 +909,11 @@ namespace Ralralin
         void OnFocusMenuOpening
         (object sender, EventArgs e)
         {
-            autoFocusMenuItem.Checked = captureGraph.AutoFocus;
-            focusSlider.Enabled = !autoFocusMenuItem.Checked;
-            if (!autoFocusMenuItem.Checked)
+            // A camera with manual focus alone has no auto-focus item.
+            if (autoFocusMenuItem != null)
+                autoFocusMenuItem.Checked = captureGraph.AutoFocus;
+            focusSlider.Enabled = !captureGraph.AutoFocus;
+            if (!captureGraph.AutoFocus)
                 focusSlider.Value = captureGraph.Focus;
         }
 
@@ -1561,7 +1567,11 @@ namespace Ralralin
 
                 stopPreview = true;
                 if (waitEnd)
+                {
                     previewThread.Join();
+                    previewBitmap.Dispose();
+                    previewBitmap = null;
+                }
                 previewThread = null;
             }
         }
@@ -1655,6 +1665,7 @@ namespace Ralralin
             SolidBrush b = new SolidBrush(Color.FromArgb(180, Color.LightCoral));
             g.DrawString(strVideoProperty, myFont, b, x, y);
             b.Dispose();
+            myFont.Dispose();
 
             g.Dispose();
 
@@ -1944,6 +1955,8 @@ namespace Ralralin
                 graph.DrawEllipse(outerPen, center.X - radius, center.Y - radius, radius * 2, radius * 2);
                 radius = 2;
                 graph.DrawEllipse(innerPen, center.X - radius, center.Y - radius, radius * 2, radius * 2);
+                outerPen.Dispose();
+                innerPen.Dispose();
             }
         }
 
@@ -2764,6 +2777,8 @@ namespace Ralralin
         void clearGPaths(ref List<GraphicsPath> l)
         {
             if (l == null) return;
+            foreach (GraphicsPath p in l)
+                p.Dispose();
             l.Clear();
             l = null;
         }

@@ -37,7 +37,7 @@ namespace Ralralin.Utility_classes
         public GifWriter(Stream OutStream, int DefaultFrameDelay = 500, int Repeat = -1, bool disposeStream = true)
         {
             if (OutStream == null) throw new ArgumentNullException("OutStream");
-            if (DefaultFrameDelay <= 0) throw new ArgumentOutOfRangeException("Параметр DefaultFrameDelay должен быть больше нуля");
+            if (DefaultFrameDelay < 0) throw new ArgumentOutOfRangeException("Параметр DefaultFrameDelay должен быть больше или равен нулю");
             if (Repeat < -1) throw new ArgumentOutOfRangeException("Параметр Repeat должен быть больше или равен -1");
 
             // The writer is left open when disposeStream is false, so callers such as the
@@ -81,14 +81,15 @@ namespace Ralralin.Utility_classes
         /// <param name="outputFileName">Имя файла</param>
         public static void Save(Image srcImage, string outputFileName)
         {
-            // A null format means srcImage.RawFormat is used, with a repeat count of 0.
+            // A null format means the format of the file name's extension is used, with a repeat
+            // count of 0.
             Save(srcImage, outputFileName, null, 0);
         }
 
         /// <summary>
         /// Метод сохраняет изображение в файл
         /// (гиф-анимация записывается покадрово с исходной задержкой кадров).
-        /// Если параметр defaultFormat==null, используется формат srcImage.RawFormat.
+        /// Если параметр defaultFormat==null, используется формат расширения файла (GIF, PNG или JPEG по srcImage.RawFormat).
         /// </summary>
         /// <param name="srcImage">Исходное изображение</param>        
         /// <param name="outputFileName">Имя файла</param>
@@ -124,7 +125,7 @@ namespace Ralralin.Utility_classes
                     // becomes "shots\a.Jpeg".
                     FileName = (FileName.Length > 0 ? FileName + Path.DirectorySeparatorChar : "") +
                                      Path.GetFileNameWithoutExtension(outputFileName) + "." + imformat.ToString();
-                    srcImage.Save(FileName, defaultFormat == null ? srcImage.RawFormat : defaultFormat);
+                    srcImage.Save(FileName, defaultFormat == null ? imformat : defaultFormat);
                 }
                 else
                 {
@@ -141,25 +142,26 @@ namespace Ralralin.Utility_classes
                     // ms.
                     msFrameDelay = BitConverter.ToInt32(srcImage.GetPropertyItem(0x5100).Value, 0) * 10; //msFrameDelay = int val / 100 * 1000
 
-                    GifWriter f = new GifWriter(FileName, msFrameDelay, repeat);
-
-                    // Frames are selected in order, and each copy is disposed right after it is
-                    // written.
-                    for (int i = 0; i < framescount; i++)
-                    {
-                        srcImage.SelectActiveFrame(FrameDimension.Time, i);
-                        Image srcFrame = (Image)srcImage.Clone();
-                        f.WriteFrame(srcFrame);
-                        srcFrame.Dispose();
-                    }
-
                     // Dispose writes the trailer and closes the file, so it must run after the
-                    // last frame.
-                    f.Dispose();
+                    // last frame, also when a frame fails.
+                    using (GifWriter f = new GifWriter(FileName, msFrameDelay, repeat))
+                    {
+                        // Frames are selected in order, and each copy is disposed right after it is
+                        // written.
+                        for (int i = 0; i < framescount; i++)
+                        {
+                            srcImage.SelectActiveFrame(FrameDimension.Time, i);
+                            Image srcFrame = (Image)srcImage.Clone();
+                            f.WriteFrame(srcFrame);
+                            srcFrame.Dispose();
+                        }
+                    }
                 }
             }
             catch (Exception)
             {
+                // The caller learns that the file was not saved.
+                throw;
             }
         }
 
@@ -171,8 +173,8 @@ namespace Ralralin.Utility_classes
         /// <param name="repeat">Количество повторений</param>
         public static void Save(Image srcImage, MemoryStream imStream, int repeat)
         {
-            // Every failure is swallowed, so callers can't tell an empty or partial stream from a
-            // written one.
+            // Every failure reaches the caller, which can then tell an empty or partial stream from
+            // a written one.
             try
             {
                 ImageFormat imformat =
@@ -204,6 +206,7 @@ namespace Ralralin.Utility_classes
             }
             catch
             {
+                throw;
             }
         }
 
@@ -219,7 +222,7 @@ namespace Ralralin.Utility_classes
             try
             {
                 m = new MemoryStream();
-                // Save swallows its own errors, so a failed save leaves m empty.
+                // A failed save throws, and the stream is released below.
                 Save(srcImage, m, 0);
                 m.Position = 0;
                 fInstance = new Bitmap(m);
@@ -269,7 +272,7 @@ namespace Ralralin.Utility_classes
             FileStream fstr = null;
             try
             {
-                fstr = new FileStream(imageFileName, FileMode.Open);
+                fstr = new FileStream(imageFileName, FileMode.Open, FileAccess.Read);
 
                 // The image is read from an in-memory copy, so the file can be closed while the
                 // Image stays usable.
@@ -313,9 +316,9 @@ namespace Ralralin.Utility_classes
                     this.WriteGraphicControlExtension_AND_ImageDescriptor(gif_stream, (Delay == 0 ? DefaultFrameDelay : Delay));
                     this.WriteImageData(gif_stream, !this.m_WriteGlobal_header, 0, 0, Image.Width, Image.Height);
                 }
+                if (m_WriteGlobal_header)
+                    m_WriteGlobal_header = false;
             }
-            if (m_WriteGlobal_header)
-                m_WriteGlobal_header = false;
         }
         /// <summary>
         /// Write ASCII "Application Extension" [21FF 0B Netscape2.0 030100000]

@@ -144,6 +144,8 @@ namespace CameraMix.Tests
                 PointF projected = calibrator.Project(Ref(i));
                 Assert.InRange(Math.Abs(projected.X - expected.X) + Math.Abs(projected.Y - expected.Y), 0, 2);
             }
+            // Fewer targets than reference points.
+            Assert.True(CalibrateBySearch(new int[] { 2, 0, 3, 1, 5, 4, 6 }).Succeeded);
         }
 
         [Fact]

@@ -273,7 +273,8 @@ namespace Ralralin.Document_Forms.ViewForms
       {
         int[] corrs = referencesIdxs[query];
 
-        for (int ncorr = 0; ncorr < newRefPoints.Count; ncorr++)
+        // A correspondence holds one entry a target pushed, which may be fewer than the reference points.
+        for (int ncorr = 0; ncorr < corrs.Length; ncorr++)
         {
           refPoints[ncorr] = newRefPoints[corrs[ncorr]];
         }
