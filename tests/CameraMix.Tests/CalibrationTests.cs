@@ -14,7 +14,7 @@ using Xunit;
 namespace CameraMix.Tests
 {
     /// <summary>
-    /// Camera calibration (DLT) and the pressure data of a test (issue 9). The points are the corners of a box of
+    /// Camera calibration (DLT) and the pressure data of a test. The points are the corners of a box of
     /// 1000 x 800 x 600 mm seen by a known pinhole camera.
     /// </summary>
     public class CalibrationTests : IDisposable

@@ -10,7 +10,7 @@ using Xunit;
 namespace CameraMix.Tests
 {
     /// <summary>
-    /// Test documents (issue 4): save and open through the window, the test folders, refused files, the change flag.
+    /// Test documents: save and open through the window, the test folders, refused files, the change flag.
     /// </summary>
     public class DocumentTests
     {

@@ -8,7 +8,7 @@ using Xunit;
 namespace CameraMix.Tests
 {
     /// <summary>
-    /// The jobs of GifWriter that run under Mono. Writing animated GIFs frame by frame (WriteFrame, and Save of an
+    /// The parts of GifWriter that work under Mono. Writing animated GIFs frame by frame (WriteFrame, and Save of an
     /// animated image) copies blocks at the offsets of Windows GDI+'s GIF encoder, which libgdiplus does not write:
     /// their output needs Windows GDI+, so here only that an animation is written at all is checked.
     /// </summary>

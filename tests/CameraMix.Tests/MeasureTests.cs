@@ -12,7 +12,7 @@ using Xunit;
 namespace CameraMix.Tests
 {
     /// <summary>
-    /// Measures drawn with the mouse on the videos of a recorded test (issue 8).
+    /// Measures drawn with the mouse on the videos of a recorded test.
     /// </summary>
     public class MeasureTests
     {

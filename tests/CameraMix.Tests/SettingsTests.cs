@@ -8,7 +8,7 @@ using Xunit;
 namespace CameraMix.Tests
 {
     /// <summary>
-    /// The start job's settings: ComDocPref.xml written by Bootstrap2.SaveSettings comes back through LoadSettings, and
+    /// The program's settings: ComDocPref.xml written by Bootstrap2.SaveSettings comes back through LoadSettings, and
     /// the old binary file is read when the XML has no Settings root.
     /// </summary>
     public class SettingsTests : IDisposable

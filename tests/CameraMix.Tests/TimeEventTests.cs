@@ -10,7 +10,7 @@ using Xunit;
 namespace CameraMix.Tests
 {
     /// <summary>
-    /// Time events (issue 7): adding them, taking their images, importing them from a pressure step file.
+    /// Time events: adding them, taking their images, importing them from a pressure step file.
     /// </summary>
     public class TimeEventTests
     {
