@@ -64,7 +64,7 @@ public
 			set{_ForceToStop = value;}
 		}
 		private bool TimeElapsed = false;
-		private bool DelayElapsedOrPasAplischnak = false;
+		private bool DelayElapsed = false;
 		private DateTime _StartTime;
 		public DateTime StartTime
 		{
@@ -120,12 +120,12 @@ public
 
 				aDurationTimer.Dispose(); aDurationTimer = null;
 
-				DateTime _EndTime = DateTime.Now;
+				DateTime anEndTime = DateTime.Now;
 				if (ProgressChanged != null)
-					ProgressChanged(this, new ProgressChangedEventArg(_EndTime - _StartTime));
+					ProgressChanged(this, new ProgressChangedEventArg(anEndTime - _StartTime));
 				// Ticks are 100 ns, so dividing by 10000 gives milliseconds, for example 25000000
 				// ticks gives 2500 ms.
-				long aDuration = (_EndTime.Ticks - aStartTicks)/10000; // En millisecondes
+				long aDuration = (anEndTime.Ticks - aStartTicks)/10000; // En millisecondes
 				if (_EndAcqDlg != null)
 					_EndAcqDlg(aDuration);
 			}
@@ -145,10 +145,10 @@ void WaitDelay()
 			if (aDelay > 10)
 			{
 				_Caller.Cursor = Cursors.WaitCursor;
-				DelayElapsedOrPasAplischnak = false;
+				DelayElapsed = false;
 				System.Threading.Timer aDelayTimer = new System.Threading.Timer(new System.Threading.TimerCallback(this.OnDelayTimerTimeout), null, aDelay, Timeout.Infinite);
 
-				while ((!DelayElapsedOrPasAplischnak) && (!_ForceToStop))
+				while ((!DelayElapsed) && (!_ForceToStop))
 				{
 					// Messages are not pumped here; the thread-pool timer sets the flag from
 					// another thread.
@@ -166,7 +166,7 @@ void WaitDelay()
 		 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 void OnDelayTimerTimeout(Object stateInfo)
 		{
-			DelayElapsedOrPasAplischnak = true;
+			DelayElapsed = true;
 		}
 
 		// Le temps d'enregistrement écoulé.

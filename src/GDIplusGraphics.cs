@@ -48,12 +48,12 @@ namespace Ralralin
         /// </summary>
         public override void DrawArc(Pen pen, int x, int y, int width, int height, float startAngle, float sweepAnle)
         {
-            myGraphics.DrawArc(pen, (float)x, (float)y, (float)width, (float)height, startAngle, sweepAnle);
+            myGraphics.DrawArc(pen, x, y, width, height, startAngle, sweepAnle);
         }
 
         public override void FillPie(SolidBrush brush, int x, int y, int width, int height, float startAngle, float sweepAnle)
         {
-            myGraphics.FillPie(brush, (float)x, (float)y, (float)width, (float)height, startAngle, sweepAnle);
+            myGraphics.FillPie(brush, x, y, width, height, startAngle, sweepAnle);
         }
 
         public override void DrawString(string text, Font font, SolidBrush brush, float x, float y)

@@ -70,7 +70,7 @@ namespace Ralralin
         bool PlayingMode { get; }
         bool RecordingInProgress { get; set; }
         /// <summary>
-        /// The callback is invoked with the recorded duration in ticks once acquisition stops.
+        /// The callback is invoked with the recorded duration in milliseconds once acquisition stops.
         /// </summary>
         void StartRecording(EndAcqCallBack endRecordingCallBack);
         /// <summary>

@@ -3,7 +3,7 @@ using System.Windows.Forms;
 namespace Ralralin.EmbeddedRsrc
 {
     /// <summary>
-    /// The cursor art is missing here, so each embedded cursor is given by the nearest standard cursor.
+    /// Each embedded cursor is given by the nearest standard cursor.
     /// </summary>
     public static class EmbedUtils
     {

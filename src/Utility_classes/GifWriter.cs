@@ -385,40 +385,40 @@ namespace Ralralin.Utility_classes
         private void WriteGraphicControlExtension_AND_ImageDescriptor(Stream gif_stream, int delayTime_inMilliseconds)
         {
             gif_stream.Position = (13 + m_GlobalTableSize + 19);
-            byte[] TmpByteArray1 = new byte[8];
-            gif_stream.Read(TmpByteArray1, 0, TmpByteArray1.Length);
+            byte[] TmpControlBlock = new byte[8];
+            gif_stream.Read(TmpControlBlock, 0, TmpControlBlock.Length);
 
             m_OutStream.Write((UInt16)0xF921);//Graphic Control Blocks
             m_OutStream.Write((byte)0x04);
             // Bit 3 of the packed byte is forced on. The other bits are copied from the source
             // control block.
-            byte GapByte=(byte)((byte)(TmpByteArray1[3] & 0xF7) | (byte)0x08);
+            byte PackedByte=(byte)((byte)(TmpControlBlock[3] & 0xF7) | (byte)0x08);
 
-            m_OutStream.Write(GapByte);
+            m_OutStream.Write(PackedByte);
             // The delay is stored in hundredths of a second. 500 ms is written as 50.
             m_OutStream.Write((UInt16)(delayTime_inMilliseconds / 10));
             // Copies the transparent color index from the source block.
-            m_OutStream.Write(TmpByteArray1[6]);
+            m_OutStream.Write(TmpControlBlock[6]);
             m_OutStream.Write((byte)0);
         }
 
         private void WriteImageData(Stream gif_stream, bool LocalTable, int left, int top, int width, int height)
         {
             gif_stream.Position = (13 + m_GlobalTableSize + 19 + 8);
-            byte[] TmpByteArray2 = new byte[10];
-            gif_stream.Read(TmpByteArray2, 0, TmpByteArray2.Length);
+            byte[] TmpImageDescriptor = new byte[10];
+            gif_stream.Read(TmpImageDescriptor, 0, TmpImageDescriptor.Length);
 
             int localTableSize = 0;
-            byte PackedField = TmpByteArray2[9];
+            byte PackedField = TmpImageDescriptor[9];
 
             //write ImageDescriptor:
-            m_OutStream.Write(TmpByteArray2[0]);//Image separator.
+            m_OutStream.Write(TmpImageDescriptor[0]);//Image separator.
             m_OutStream.Write((UInt16)left);//left.
             m_OutStream.Write((UInt16)top);//top.
             m_OutStream.Write((UInt16)width);//width.
             m_OutStream.Write((UInt16)height);//height
             // Clears bits 3 and 4, keeping the table flag, interlace, sort and size bits.
-            m_OutStream.Write((byte)((byte)(PackedField & 0xE7)));//Local Color Table, Interl, Sort, Size.
+            m_OutStream.Write((byte)(PackedField & 0xE7));//Local Color Table, Interl, Sort, Size.
 
             if ((PackedField & 0x80) != 0) // local Color Table
                 localTableSize = WriteGlobalTable(gif_stream, PackedField);

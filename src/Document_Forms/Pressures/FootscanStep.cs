@@ -107,16 +107,16 @@ namespace Ralralin.Document_Forms.Pressures
       for (int k = 0; k < Descriptor.frameNo; k++)
       {
         pressures[k] = new short[Descriptor.Height, Descriptor.Width];
-        int x, y, sum = 0;
+        int i, j, sum = 0;
 
-        for (x = 0; x < Descriptor.Height; x++)
+        for (i = 0; i < Descriptor.Height; i++)
         {
-          for (y = 0; y < Descriptor.Width; y++)
+          for (j = 0; j < Descriptor.Width; j++)
           {
-            pressures[k][x, y] = bReader.ReadInt16();
+            pressures[k][i, j] = bReader.ReadInt16();
             // An int sum of shorts cannot overflow unless a frame holds more than about 65k cells
             // at the maximum value.
-            sum += pressures[k][x, y];
+            sum += pressures[k][i, j];
           }
         }
 

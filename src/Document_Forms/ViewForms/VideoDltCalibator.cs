@@ -60,24 +60,24 @@ namespace Ralralin.Document_Forms.ViewForms
     {
       // Shared DLT denominator L9*X + L10*Y + L11*Z + 1; a point on the plane where it is zero
       // divides by zero.
-      double d64 = (Lv[8] * t3d[0]) + (Lv[9] * t3d[1]) + (Lv[10] * t3d[2]) + 1;
+      double denominator = (Lv[8] * t3d[0]) + (Lv[9] * t3d[1]) + (Lv[10] * t3d[2]) + 1;
 
       // Scaling the denominator divides both image coordinates by blobsMagnification, so the point
       // lands in magnified blob space rather than native camera pixels.
-      d64 *= blobsMagnification;
+      denominator *= blobsMagnification;
 
       return new Point(
-        (int)(((Lv[0] * t3d[0]) + (Lv[1] * t3d[1]) + (Lv[2] * t3d[2]) + Lv[3]) / d64),
-        (int)(((Lv[4] * t3d[0]) + (Lv[5] * t3d[1]) + (Lv[6] * t3d[2]) + Lv[7]) / d64));
+        (int)(((Lv[0] * t3d[0]) + (Lv[1] * t3d[1]) + (Lv[2] * t3d[2]) + Lv[3]) / denominator),
+        (int)(((Lv[4] * t3d[0]) + (Lv[5] * t3d[1]) + (Lv[6] * t3d[2]) + Lv[7]) / denominator));
     }
 
     public override Point ProjectToCam(float[] t3d)
     {
-      double d64 = (Lv[8] * t3d[0]) + (Lv[9] * t3d[1]) + (Lv[10] * t3d[2]) + 1;
+      double denominator = (Lv[8] * t3d[0]) + (Lv[9] * t3d[1]) + (Lv[10] * t3d[2]) + 1;
 
       return new Point(
-        (int)(((Lv[0] * t3d[0]) + (Lv[1] * t3d[1]) + (Lv[2] * t3d[2]) + Lv[3]) / d64),
-        (int)(((Lv[4] * t3d[0]) + (Lv[5] * t3d[1]) + (Lv[6] * t3d[2]) + Lv[7]) / d64));
+        (int)(((Lv[0] * t3d[0]) + (Lv[1] * t3d[1]) + (Lv[2] * t3d[2]) + Lv[3]) / denominator),
+        (int)(((Lv[4] * t3d[0]) + (Lv[5] * t3d[1]) + (Lv[6] * t3d[2]) + Lv[7]) / denominator));
     }
 
     /// <summary>
@@ -210,11 +210,11 @@ namespace Ralralin.Document_Forms.ViewForms
 
     public PointF Project(PointD t3d)
     {
-      double d64 = (Lv[8] * t3d.X) + (Lv[9] * t3d.Y) + (Lv[10] * t3d.Z) + 1;
+      double denominator = (Lv[8] * t3d.X) + (Lv[9] * t3d.Y) + (Lv[10] * t3d.Z) + 1;
 
       return new PointF(
-        (float)(((Lv[0] * t3d.X) + (Lv[1] * t3d.Y) + (Lv[2] * t3d.Z) + Lv[3]) / d64),
-        (float)(((Lv[4] * t3d.X) + (Lv[5] * t3d.Y) + (Lv[6] * t3d.Z) + Lv[7]) / d64));
+        (float)(((Lv[0] * t3d.X) + (Lv[1] * t3d.Y) + (Lv[2] * t3d.Z) + Lv[3]) / denominator),
+        (float)(((Lv[4] * t3d.X) + (Lv[5] * t3d.Y) + (Lv[6] * t3d.Z) + Lv[7]) / denominator));
     }
 
     /// <summary>
@@ -335,13 +335,13 @@ namespace Ralralin.Document_Forms.ViewForms
         AAA[k][1] = refPoints[i].Y;
         AAA[k][2] = refPoints[i].Z;
         AAA[k][3] = 1;
-        AAA[k][4] = AAA[k][5] = AAA[k][6] = AAA[k][7] = (double)0.0;
+        AAA[k][4] = AAA[k][5] = AAA[k][6] = AAA[k][7] = 0.0;
         AAA[k][8] = -points[i].x * refPoints[i].X;
         AAA[k][9] = -points[i].x * refPoints[i].Y;
         AAA[k][10] = -points[i].x * refPoints[i].Z;
         VVV[k++] = points[i].x;
 
-        AAA[k][0] = AAA[k][1] = AAA[k][2] = AAA[k][3] = (double)0.0;
+        AAA[k][0] = AAA[k][1] = AAA[k][2] = AAA[k][3] = 0.0;
         AAA[k][4] = refPoints[i].X;
         AAA[k][5] = refPoints[i].Y;
         AAA[k][6] = refPoints[i].Z;
@@ -416,7 +416,7 @@ namespace Ralralin.Document_Forms.ViewForms
 
       err /= calibrationTargets.Count;
 
-      return (double)Math.Sqrt((double)err);
+      return Math.Sqrt(err);
     }
 
   }
