@@ -623,10 +623,10 @@ namespace Ralralin
             try
             {
                 //Nom de la webcam
-                ToolStripMenuItem devNameItem;
-                devNameItem = new ToolStripMenuItem(captureGraph.DeviceName, App.Images.ImageResources.GetBitmap86());
-                devNameItem.Enabled = false;
-                playerContextMenu.Items.Add(devNameItem);
+                ToolStripMenuItem item;
+                item = new ToolStripMenuItem(captureGraph.DeviceName, App.Images.ImageResources.GetBitmap86());
+                item.Enabled = false;
+                playerContextMenu.Items.Add(item);
                 //
                 playerContextMenu.Items.Add(deviceSeparator);
 
@@ -644,7 +644,7 @@ namespace Ralralin
                 // An exposure above the reported maximum is clamped on the camera first, so the
                 // slider never starts outside its range.
                 if (expVal> expMax)
-                    captureGraph.Exposure = expVal = (float)expMax;
+                    captureGraph.Exposure = expVal = expMax;
                 // The slider works in seconds, hence the division by 1000. OnExposureChanged
                 // multiplies by 1000 to get back to milliseconds.
                 exposureSlider = new SliderValueToolStrip(Orientation.Vertical, expMin / 1000, expMax / 1000, expVal / 1000, expDef / 1000, 5);
@@ -667,12 +667,12 @@ namespace Ralralin
                 //Gain
                 gainMenuItem = new ToolStripMenuItem(GetLocalizedText("VideoPanel_gain"));
 
-                devNameItem = new GainModeMenuItem(GainAutoModes.Off, captureGraph);
-                gainMenuItem.DropDownItems.Add(devNameItem);
-                devNameItem = new GainModeMenuItem(GainAutoModes.Continuous, captureGraph);
-                gainMenuItem.DropDownItems.Add(devNameItem);
-                devNameItem = new GainModeMenuItem(GainAutoModes.OneShot, captureGraph);
-                gainMenuItem.DropDownItems.Add(devNameItem);
+                item = new GainModeMenuItem(GainAutoModes.Off, captureGraph);
+                gainMenuItem.DropDownItems.Add(item);
+                item = new GainModeMenuItem(GainAutoModes.Continuous, captureGraph);
+                gainMenuItem.DropDownItems.Add(item);
+                item = new GainModeMenuItem(GainAutoModes.OneShot, captureGraph);
+                gainMenuItem.DropDownItems.Add(item);
                 gainMenuItem.DropDownOpening += new EventHandler(OnGainMenuOpening);
                 playerContextMenu.Items.Add(gainMenuItem);
 
@@ -686,12 +686,12 @@ namespace Ralralin
                 //Balance
                 whiteBalanceMenuItem = new ToolStripMenuItem(GetLocalizedText("VideoPanel_whiteBalance"));
 
-                devNameItem = new WhiteBalanceMenuItem(WhiteBalanceModes.Manual, captureGraph);
-                whiteBalanceMenuItem.DropDownItems.Add(devNameItem);
-                devNameItem = new WhiteBalanceMenuItem(WhiteBalanceModes.Auto_Instant, captureGraph);
-                whiteBalanceMenuItem.DropDownItems.Add(devNameItem);
-                devNameItem = new WhiteBalanceMenuItem(WhiteBalanceModes.Auto_Continuous, captureGraph);
-                whiteBalanceMenuItem.DropDownItems.Add(devNameItem);
+                item = new WhiteBalanceMenuItem(WhiteBalanceModes.Manual, captureGraph);
+                whiteBalanceMenuItem.DropDownItems.Add(item);
+                item = new WhiteBalanceMenuItem(WhiteBalanceModes.Auto_Instant, captureGraph);
+                whiteBalanceMenuItem.DropDownItems.Add(item);
+                item = new WhiteBalanceMenuItem(WhiteBalanceModes.Auto_Continuous, captureGraph);
+                whiteBalanceMenuItem.DropDownItems.Add(item);
                 whiteBalanceMenuItem.DropDownOpening += new EventHandler(OnWhiteBalanceMenuOpening);
                 playerContextMenu.Items.Add(whiteBalanceMenuItem);
 
@@ -1236,9 +1236,9 @@ namespace Ralralin
         /// the handler never runs twice.
         /// </summary>
         ContextMenuStrip initPlayerContextMenu
-        (ContextMenuStrip playerContextMenu, bool isReady, bool mixerHasAlreadyBeOpened = false)
+        (ContextMenuStrip playerContextMenu, bool forMixerMenu, bool mixerHasAlreadyBeOpened = false)
         {
-            isMixerMenu = isReady;
+            isMixerMenu = forMixerMenu;
             if (ownsContextMenu = (playerContextMenu == null))
             {
                 playerContextMenu = new ContextMenuStrip();
@@ -1294,7 +1294,7 @@ namespace Ralralin
 
                 // Projector and pressure items belong only to the panel's own menu, not to the
                 // mixer menu.
-                if (!isReady)
+                if (!forMixerMenu)
                 {
                     playerContextMenu.Items.Add(new ToolStripSeparator());
                     if (videoProjectorsMenuItem == null)
@@ -1361,8 +1361,7 @@ namespace Ralralin
             volumeMenuItem.Enabled = player.IsAudioPresent(pointedStream) && ! VideoForm.Mute;
             if (! player.Mute)
             {
-                int v = player.GetVolume(pointedStream) / 100;
-                volumeSlider.Value = v;
+                volumeSlider.Value = player.GetVolume(pointedStream) / 100;
             }
         }
 
@@ -1675,20 +1674,9 @@ namespace Ralralin
         #region Camera measures draw
         #region Events
         /// <summary>
-        /// Reason codes exchanged through the measures list. They are plain numbers, not bit flags.
-        /// </summary>
-        const int ReasonAdd = 1;
-        const int ReasonRefreshDone = 2;
-        const int ReasonSelectionChanged = 4;
-        const int ReasonEnd = 12;
-        const int ReasonPanelMove = 15;
-        const int ReasonPanelSizeUpdated = 16;
-        const int ReasonPanelEnd = 17;
-
-        /// <summary>
-        /// Handles changes to the shared measure list. Only in playing mode does it redraw, seek
-        /// the player to the measure time minus this video's offset, and broadcast a follow-up
-        /// reason.
+        /// Handles changes to the shared measure list, told with the codes of kReasons. Only in
+        /// playing mode does it redraw, seek the player to the measure time minus this video's
+        /// offset, and broadcast a follow-up reason.
         /// </summary>
         void measureListChanged
         (int reason, object data)
@@ -1698,27 +1686,27 @@ namespace Ralralin
                 Measure.StaticMeasure measure = data as Measure.StaticMeasure;
                 switch (reason)
                 {
-                    // A selection change concerns every panel, so each one redraws at the form's
-                    // current time and answers with ReasonRefreshDone.
-                    case ReasonSelectionChanged:
+                    // Emptying the list concerns every panel, so each one redraws at the form's
+                    // current time and answers with kReasons.itemChanged.
+                    case kReasons.allItemsRemoved:
                         DrawMeasures(hostForm.CurrentTime);
                         player.SetPosition(hostForm.CurrentTime - hostForm.GetVideoOffset(videoNumber));
                         Refresh();
-                        hostForm.Measures.BroadcastChange(measure, ReasonRefreshDone);
+                        hostForm.Measures.BroadcastChange(measure, kReasons.itemChanged);
                         break;
-                    case ReasonAdd:
-                    case ReasonEnd:
-                    case ReasonPanelMove:
-                    case ReasonPanelSizeUpdated:
+                    case kReasons.newItem:
+                    case kReasons.itemRemoved:
+                    case kReasons.itemsAdded:
+                    case kReasons.ItemPushed:
                         // These reasons concern only the panel that owns the measure. It redraws
-                        // at the measure's own time and answers with ReasonPanelEnd. That reason
-                        // is not handled here, so the exchange cannot loop.
+                        // at the measure's own time and answers with kReasons.videoImageChanged.
+                        // That reason is not handled here, so the exchange cannot loop.
                         if (measure.NuVideo == videoNumber)
                         {
                             DrawMeasures(measure.Time);
                             player.SetPosition(measure.Time - hostForm.GetVideoOffset(videoNumber));
                             Refresh();
-                            hostForm.Measures.BroadcastChange(measure, ReasonPanelEnd);
+                            hostForm.Measures.BroadcastChange(measure, kReasons.videoImageChanged);
                         }
                         break;
                     default:
@@ -1848,9 +1836,7 @@ namespace Ralralin
         IVideoProjector FindVideoProjector
         ()
         {
-            IVideoProjector vp = document.FindProjector(videoNumber);
-
-            return vp;
+            return document.FindProjector(videoNumber);
         }
 
         /// <summary>
@@ -1903,7 +1889,7 @@ namespace Ralralin
         }
 
         /// <summary>
-        /// Time-dependent items use the document's current time, not the timeValue argument.
+        /// Time-dependent items use the document's current time, not the time argument.
         /// </summary>
         void DrawForces
         (float time)
@@ -2047,13 +2033,13 @@ namespace Ralralin
                 this.BuildEndPressurePaths(pj);
 
             Pen pen = new Pen(Preferences.B3DView.EoLeftPLinesColor);
-            foreach (GraphicsPath l in leftEndPaths)
-                graph.DrawPath(pen, l);
+            foreach (GraphicsPath path in leftEndPaths)
+                graph.DrawPath(pen, path);
             pen.Dispose();
 
             pen = new Pen(Preferences.B3DView.EoRightPLinesColor);
-            foreach (GraphicsPath o in rightEndPaths)
-                graph.DrawPath(pen, o);
+            foreach (GraphicsPath path in rightEndPaths)
+                graph.DrawPath(pen, path);
             pen.Dispose();
         }
 
@@ -2106,13 +2092,13 @@ namespace Ralralin
                 BuildCoPPaths(pj);
 
             Pen pen = new Pen(Preferences.B3DView.CoLeftPLinesColor);
-            foreach (GraphicsPath k in leftCopPaths)
-                graph.DrawPath(pen, k);
+            foreach (GraphicsPath path in leftCopPaths)
+                graph.DrawPath(pen, path);
             pen.Dispose();
 
             pen = new Pen(Preferences.B3DView.CoRightPLinesColor);
-            foreach (GraphicsPath m in rightCopPaths)
-                graph.DrawPath(pen, m);
+            foreach (GraphicsPath path in rightCopPaths)
+                graph.DrawPath(pen, path);
             pen.Dispose();
         }
 
@@ -2148,9 +2134,9 @@ namespace Ralralin
 
             if (globalCopPath != null)
             {
-                Pen tmp = new Pen(Preferences.B3DView.GlobalCoPLinesColor);
-                graph.DrawPath(tmp, globalCopPath);
-                tmp.Dispose();
+                Pen pen = new Pen(Preferences.B3DView.GlobalCoPLinesColor);
+                graph.DrawPath(pen, globalCopPath);
+                pen.Dispose();
             }
         }
 
@@ -2327,8 +2313,8 @@ namespace Ralralin
                     {
                         player.GetOuputRect(hostForm.CurrPointedStream, rt);
 
-                        float scalarX = (float)(a.X - lastMousePoint.X) / (float)Width;
-                        float scalarY = (float)(a.Y - lastMousePoint.Y) / (float)Height;
+                        float scalarX = (float)(a.X - lastMousePoint.X) / Width;
+                        float scalarY = (float)(a.Y - lastMousePoint.Y) / Height;
 
                         rt.left += scalarX;
                         rt.right += scalarX;
@@ -2448,7 +2434,7 @@ namespace Ralralin
         {
             if (zoomFactor < 1)
             {
-                Size c = player.GetVideoSize();
+                Size videoSize = player.GetVideoSize();
 
                 int w = zoomRect.Width;
                 int h = zoomRect.Height;
@@ -2459,14 +2445,14 @@ namespace Ralralin
                 // Same clamping as ApplyZoom. The rectangle keeps its size and its origin stays
                 // between 0 and frame size minus rectangle size.
                 int x;
-                if (sx + w > c.Width)
-                    x = c.Width - w;
+                if (sx + w > videoSize.Width)
+                    x = videoSize.Width - w;
                 else if ((x = sx) < 0)
                     x = 0;
 
                 int y;
-                if (sy + h > c.Height)
-                    y = c.Height - h;
+                if (sy + h > videoSize.Height)
+                    y = videoSize.Height - h;
                 else if ((y = sy) < 0)
                     y = 0;
 
@@ -2493,9 +2479,9 @@ namespace Ralralin
             if (player == null)
                 return;
 
-            Size c = player.GetVideoSize();
-            float ratioX = (float)c.Width / Width;
-            float ratioY = (float)c.Height / Height;
+            Size videoSize = player.GetVideoSize();
+            float ratioX = (float)videoSize.Width / Width;
+            float ratioY = (float)videoSize.Height / Height;
 
             // Maps the click from panel pixels to native video pixels through the current zoom.
             // Scaling by ratio*zoomFactor and then adding the zoomRect origin gives the absolute
@@ -2507,20 +2493,20 @@ namespace Ralralin
             // than doubling past it.
             zoomFactor = (zoomDirection > 0) ? zoomFactor / 2 : (zoomFactor >= 1) ? 1 : zoomFactor * 2;
 
-            int newWidth = (int)(c.Width * zoomFactor);
-            int newHeight = (int)(c.Height * zoomFactor);
+            int newWidth = (int)(videoSize.Width * zoomFactor);
+            int newHeight = (int)(videoSize.Height * zoomFactor);
 
             // Clamps the new rectangle inside the frame. Past the right or bottom edge it is
             // pushed back. Past the left or top edge it is pinned to 0.
             int x;
-            if (centerX + newWidth / 2 > c.Width)
-                x = c.Width - newWidth;
+            if (centerX + newWidth / 2 > videoSize.Width)
+                x = videoSize.Width - newWidth;
             else if ((x = centerX - newWidth / 2) < 0)
                 x = 0;
 
             int y;
-            if (centerY + newHeight / 2 > c.Height)
-                y = c.Height - newHeight;
+            if (centerY + newHeight / 2 > videoSize.Height)
+                y = videoSize.Height - newHeight;
             else if ((y = centerY - newHeight / 2) < 0)
                 y = 0;
 
@@ -2586,8 +2572,8 @@ namespace Ralralin
         int GetPointedStream
         (Point a)
         {
-            float x = (float)a.X / (float)Width;
-            float y = (float)a.Y / (float)Height;
+            float x = (float)a.X / Width;
+            float y = (float)a.Y / Height;
 
             pointedStream = player.GetStreamPointedBy(x, y);
 
@@ -2745,20 +2731,20 @@ namespace Ralralin
         ()
         {
             leftPressureLines = rightPressureLines = null;
-            releaseGPath3(ref leftEndPaths);
+            releaseGPaths(ref leftEndPaths);
             leftEndPaths = null;
-            releaseGPath3(ref rightEndPaths);
+            releaseGPaths(ref rightEndPaths);
             rightEndPaths = null;
-            releaseGPath3(ref leftCopPaths);
+            releaseGPaths(ref leftCopPaths);
             leftCopPaths = null;
-            releaseGPath3(ref rightCopPaths);
+            releaseGPaths(ref rightCopPaths);
             rightCopPaths = null;
             if (globalCopPath != null)
                 globalCopPath.Dispose();
             globalCopPath = null;
         }
 
-        void releaseGPath3(ref List<System.Drawing.Drawing2D.GraphicsPath> l)
+        void releaseGPaths(ref List<System.Drawing.Drawing2D.GraphicsPath> l)
         {
             if (l == null)
                 return;
