@@ -88,7 +88,7 @@ namespace Ralralin
             }
         }
 
-        void DisposeGraphs(bool p_BioDSLib_MediaControl_Close)
+        void DisposeGraphs(bool releaseDeviceLists)
         {
             foreach (VideoCaptureGraph gh in m_videoCaptureGraph)
                 gh.Dispose();
@@ -99,7 +99,7 @@ namespace Ralralin
                 
             // The shared device lists are released only when requested; RefreshCameras passes
             // false to keep them.
-            if (p_BioDSLib_MediaControl_Close == true) 
+            if (releaseDeviceLists == true) 
             {
                 BioDSLib.VideoInputDevices.Dispose_S();
                 BioDSLib.AudioInputDevices.Dispose_S();
@@ -215,7 +215,7 @@ namespace Ralralin
                 }
 
                 iPanel.BackColor = System.Drawing.Color.Black;
-                gh = new VideoCaptureGraph((Control)iPanel, Preferences.Capture.CaptureRendererType, num);
+                gh = new VideoCaptureGraph(iPanel, Preferences.Capture.CaptureRendererType, num);
                 ConfigureGraph(num, gh);
 
                 hr = gh.SelectDevice(deviceName, true);
@@ -294,14 +294,14 @@ namespace Ralralin
                     hr = gh.Render();
                     CheckGraphResult(hr, deviceName);
                     iPanel.SetSizeToScaledNativeSize(scaleRatio);
-                    gh.FitToContainer(iPanel as Control);
+                    gh.FitToContainer(iPanel);
                     // The graph and panel are registered only after Render succeeds;
                     // CheckGraphResult throws before this point on failure.
                     m_videoCaptureGraph.Add(gh);
 
                     this.videoPanels.Add(iPanel);
                     iPanel.PhotoCapturedEvent += new EventHandler<PhotoEventArgs>(OnPhotoCaptured);
-                    this.splitContainer.Panel2.Controls.Add(iPanel as Control);
+                    this.splitContainer.Panel2.Controls.Add(iPanel);
                 }
                 else
                 {
@@ -413,7 +413,7 @@ namespace Ralralin
             // Surplus panels beyond cameraCount are removed, back to front.
             for (int i = this.videoPanels.Count - 1; i >= cameraCount; --i)
             {
-                (this.videoPanels[i] as Panel).Dispose();
+                this.videoPanels[i].Dispose();
                 this.videoPanels.RemoveAt(i);
             }
 
@@ -421,7 +421,7 @@ namespace Ralralin
             {
                 if (!IsMaxSizeBySizeRatios() || forceLayoutRefresh)
                 {
-                    adjustPanelTo4_3();
+                    ScalePanelsToNativeSize();
                     ArrangeVideoPanels(oldVideoPanels.Count > 0 || !(oldVideoPanels.Count == this.videoPanels.Count));
                     isRebuilding = true;
                     ExtendCameraMixFormWithConstraints();
@@ -446,7 +446,7 @@ namespace Ralralin
             UpdateFrameRateFromStreams();
         }
 
-        bool ConfigureCameraPanel(int num, bool force_capture)
+        bool ConfigureCameraPanel(int num, bool renderPreview)
         {
             VideoCaptureGraph gh = null;
             VideoPanel panel = null;
@@ -466,14 +466,14 @@ namespace Ralralin
                     splitContainer.Panel2.Controls.Add(panel);
                     // A newly added panel takes the size of the first panel so the layout code
                     // starts from matching sizes.
-                    panel.Size = new Size((this.videoPanels[0] as Panel).Width, (this.videoPanels[0] as Panel).Height);
+                    panel.Size = new Size(this.videoPanels[0].Width, this.videoPanels[0].Height);
                     panelAdded = true;
                     panel.PhotoCapturedEvent += new EventHandler<PhotoEventArgs>(OnPhotoCaptured);
                 }
                 else
                     panel = this.videoPanels[num] as VideoPanel;
 
-                gh = new VideoCaptureGraph(panel, Preferences.Capture.CaptureRendererType, num, force_capture);
+                gh = new VideoCaptureGraph(panel, Preferences.Capture.CaptureRendererType, num, renderPreview);
                 ConfigureGraph(num, gh);
                 
                 hr = gh.SelectDevice(deviceName, true);
@@ -528,10 +528,10 @@ namespace Ralralin
 
                     string videoName = GetTemporaryAviFileName(num);
                     videoFileNames.Insert(Math.Min(num, videoFileNames.Count), videoName);
-                    // When force_capture is true, a preview plus file graph is rendered. Otherwise
+                    // When renderPreview is true, a preview plus file graph is rendered. Otherwise
                     // a capture-only graph is built and the panel is refreshed on a timer using
                     // RefreshPeriod.
-                    if (force_capture == true)
+                    if (renderPreview == true)
                     {
                         hr = gh.SetFileName(videoName);
                         CheckGraphResult(hr, deviceName);
@@ -584,16 +584,16 @@ namespace Ralralin
             return panelAdded;
         }
 
-        private void ReconnectAllGraphs(bool destroyGraphIfCreated)
+        private void ReconnectAllGraphs(bool renderPreview)
         {
             // From the end, so a graph that fails and leaves the list moves no graph still to do.
             for (int i = m_videoCaptureGraph.Count - 1; i >= 0; --i)
             {
-                ReconnectGraph(i, destroyGraphIfCreated);
+                ReconnectGraph(i, renderPreview);
             }
         }
 
-        bool ReconnectGraph(int num, bool destroyGraphIfCreated)
+        bool ReconnectGraph(int num, bool renderPreview)
         {
             VideoPanel panel = null;
             VideoCaptureGraph gh = null;
@@ -610,7 +610,7 @@ namespace Ralralin
                     gh.CreateSyncFilter();
                     string videoName = videoFileNames[num];
 
-                    if (destroyGraphIfCreated == true)
+                    if (renderPreview == true)
                     {
                         hr = gh.SetFileName(videoName);
                         CheckGraphResult(hr, gh.DeviceName);
@@ -667,7 +667,7 @@ namespace Ralralin
                 throw new Exception(Utilities.GetString("device_error_of") + deviceName + ":" + BioDSLib.Utilities.GetErrorMessage(hr) + Utilities.GetString("devicelist_is"));
         }
 
-        void adjustPanelTo4_3()
+        void ScalePanelsToNativeSize()
         {
             for (int i = 0; i < this.videoPanels.Count; i++)
             {
@@ -746,13 +746,13 @@ namespace Ralralin
         {
             ShowElapsedTime(e.EllapsedTime);
         }
-        private void ShowElapsedTime(TimeSpan e)
+        private void ShowElapsedTime(TimeSpan elapsed)
         {
-            if (traceTime_ == null)
-                traceTime_ = Utilities.GetString("captured_time");
+            if (capturedTimeText == null)
+                capturedTimeText = Utilities.GetString("captured_time");
             // The time is shown as hours, minutes and seconds, e.g. 1h 2m 5s shows "01:02:05".
             // TimeSpan.Hours excludes whole days, so 25 hours shows "01".
-            SetStatusText(traceTime_ + e.Hours.ToString("00") + ":" + e.Minutes.ToString("00") + ":" + e.Seconds.ToString("00"), Color.Empty);
+            SetStatusText(capturedTimeText + elapsed.Hours.ToString("00") + ":" + elapsed.Minutes.ToString("00") + ":" + elapsed.Seconds.ToString("00"), Color.Empty);
         }
 
         private void SetStatusText(string text, Color color)

@@ -17,8 +17,8 @@ namespace Ralralin
     {
         void UpdateToolbarImages()
         {
-            btnShowCaptOptions.Enabled = ((audioDeviceNames != null) && (audioDeviceNames.Count > 0));
-            btnShowCaptOptions.ThemedImage = audioCaptureEnabled ? 
+            btnAudio.Enabled = ((audioDeviceNames != null) && (audioDeviceNames.Count > 0));
+            btnAudio.ThemedImage = audioCaptureEnabled ? 
                 App.Images.ImageResources.GetBitmap47() : App.Images.ImageResources.GetBitmap45();
             btnCam.Image = audioCaptureEnabled ? App.Images.ImageResources.GetBitmap46() : App.Images.ImageResources.GetBitmap44();
         }
@@ -63,7 +63,7 @@ namespace Ralralin
             btnRec.Enabled = false;
             btnStop.Enabled = true;
             btnPlay.Enabled = false;
-            btnShowCaptOptions.Enabled = btnCam.Enabled = false;
+            btnAudio.Enabled = btnCam.Enabled = false;
             btnCleanUpVideos.Enabled = false;
             document.NewDocRecorded = false;
 
@@ -110,8 +110,7 @@ namespace Ralralin
         {
             if (this.InvokeRequired)
             {
-                StartAcqCallback st = new StartAcqCallback(OnCaptureStarted);
-                this.Invoke(st);
+                this.Invoke(new StartAcqCallback(OnCaptureStarted));
             }
             else
             {
@@ -139,8 +138,7 @@ namespace Ralralin
         {
             if (this.InvokeRequired)
             {
-                EndAcqCallBack ed = new EndAcqCallBack(OnCaptureEnded);
-                this.Invoke(ed, duration);
+                this.Invoke(new EndAcqCallBack(OnCaptureEnded), duration);
             }
             else
             {
@@ -158,7 +156,7 @@ namespace Ralralin
                 btnRec.Enabled = true;
                 btnStop.Enabled = false;
                 btnPlay.Enabled = true;
-                btnShowCaptOptions.Enabled = (audioDeviceNames != null) && (audioDeviceNames.Count > 0);
+                btnAudio.Enabled = (audioDeviceNames != null) && (audioDeviceNames.Count > 0);
                 btnCam.Enabled = true;
                 btnCleanUpVideos.Enabled = true;
 
@@ -266,10 +264,10 @@ namespace Ralralin
         public void SetCurrentTime(double time, int sleepDelay)
         {
             // Streams are repositioned only when the time actually changes and playback is not
-            // running together in still mode, or while recording; otherwise just the displayed
+            // running together in play mode, or while recording; otherwise just the displayed
             // text is updated.
             if ((time != currentTime) &&
-                 ((captureStillMode && !mRunTogether) || RecordingInProgress))
+                 ((playingMode && !mRunTogether) || RecordingInProgress))
             {
                 videoTrackBar.CursorValue = VidSliderValue.TimeInMillisecToSample(time);
                 UpdateTimeDisplay(time);
@@ -427,9 +425,9 @@ namespace Ralralin
             else
             {
                 PIPToolStripMenuItem.Enabled = false;
-                uint mixMode0, mixMode1;
-                GetMixerModeParams(out mixMode0, out mixMode1);
-                CreateMixerPlayer(mixMode0, mixMode1);
+                uint mixModeDisplayAsMosaic, mixModeMixingMethod;
+                GetMixerModeParams(out mixModeDisplayAsMosaic, out mixModeMixingMethod);
+                CreateMixerPlayer(mixModeDisplayAsMosaic, mixModeMixingMethod);
                 OnFormResize(this, null);
             }
 
@@ -559,12 +557,12 @@ namespace Ralralin
         {
             // Preference flags are combined into one mask: 4 or 1 for aspect handling, 24 always
             // set, and 2048 or 1024 depending on YUV rendering.
-            uint rotation = Preferences.Play.AspectRatioAdjust ? 4u : 1u;
+            uint mixingPref = Preferences.Play.AspectRatioAdjust ? 4u : 1u;
 
-            rotation |= 24u;
-            rotation |= Preferences.Play.YuvRendering ? 2048u : 1024u;
+            mixingPref |= 24u;
+            mixingPref |= Preferences.Play.YuvRendering ? 2048u : 1024u;
 
-            player.SetMixingPref(rotation);
+            player.SetMixingPref(mixingPref);
             return player.SetBackgroundColor(BackColor);
         }
 
@@ -689,9 +687,9 @@ namespace Ralralin
 
         public void OnVideoPlayerDoubleClic(int nuVideo)
         {
-            // Full-view toggling applies only in still mode, without mixing and when not playing
+            // Full-view toggling applies only in play mode, without mixing and when not playing
             // together.
-            if (!captureStillMode || (mCurMixingMode != MixingModes.None) || mRunTogether)
+            if (!playingMode || (mCurMixingMode != MixingModes.None) || mRunTogether)
                 return;
 
             // forceLayoutRefresh doubles as the flag for showing a single video: false means enter

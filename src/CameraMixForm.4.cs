@@ -27,12 +27,12 @@ namespace Ralralin
         #region Private methods
 
         /// <summary>
-        /// Switch the play/pause button state and rebuild the layout of the form.
+        /// Switch between placing the video panels rows first and columns first, and rebuild the layout of the form.
         /// </summary>
-        private void PlayPauseClick(object sender, EventArgs e)
+        private void OnVerticalAxisFirstClick(object sender, EventArgs e)
         {
             verticalAxisFirst = !verticalAxisFirst;
-            playPauseButton.Image = verticalAxisFirst ? App.Images.ImageResources.GetBitmap36() : App.Images.ImageResources.GetBitmap85();
+            verticalAxisFirstButton.Image = verticalAxisFirst ? App.Images.ImageResources.GetBitmap36() : App.Images.ImageResources.GetBitmap85();
             // Outside the maximised state the layout is rebuilt under SuspendLayout, with
             // isRebuilding set while it runs. The client size is recorded last, after
             // ResumeLayout.
@@ -90,7 +90,7 @@ namespace Ralralin
                     {
                         if (Directory.Exists(dir))
                         {
-                            BxsrZGyqTT(dir);
+                            UseDroppedFolder(dir);
                         }
                     }
             }
@@ -289,8 +289,7 @@ namespace Ralralin
                 // directly, so each load, drop, paste, camera grab or clear can be undone. Any
                 // failure while building or adding the command is swallowed and the photo stays
                 // unchanged.
-                UndoCmd_SetPhoto cmd = new UndoCmd_SetPhoto(this, photo);
-                undoManager.AddUndoCommand(cmd);
+                undoManager.AddUndoCommand(new UndoCmd_SetPhoto(this, photo));
             }
             catch { }
         }
@@ -350,9 +349,9 @@ namespace Ralralin
                 ShowTimeEventsWindow();
             if (showed ||alwaysCreateTE)
             {
-                // Still-capture mode uses the playback time; otherwise an event is added only
+                // Play mode uses the playback time; otherwise an event is added only
                 // while recording, from the live streams. With neither, nothing is added.
-                if (captureStillMode)
+                if (playingMode)
                     AddTimeEvent();
                 else if (RecordingInProgress)
                     AddTimeEventRT();
@@ -553,7 +552,7 @@ namespace Ralralin
         private void OnDropDownOpening(object sender, System.EventArgs e)
         {
             // The overlay item is created once, on the first opening. Later openings only refresh
-            // its icon and text to match showOverlays.
+            // its icon and text to match hideMeasures.
             if (toggleOverlaysMenuItem == null)
             {
                 measureDropDown.DropDownItems.Add(new ToolStripSeparator());
@@ -564,14 +563,14 @@ namespace Ralralin
             }
 
 
-            toggleOverlaysMenuItem.Image =  (showOverlays ? App.Images.ImageResources.GetBitmap42()  : App.Images.ImageResources.GetBitmap43());
-            toggleOverlaysMenuItem.Text = showOverlays ? Utilities.GetString(CategoryMess.Info, "MeasureMenuEnableCalibPtsNxLocation") : Utilities.GetString(CategoryMess.Info, "MeasureMenuDisableCalibPtsNxLocation");
+            toggleOverlaysMenuItem.Image =  (hideMeasures ? App.Images.ImageResources.GetBitmap42()  : App.Images.ImageResources.GetBitmap43());
+            toggleOverlaysMenuItem.Text = hideMeasures ? Utilities.GetString(CategoryMess.Info, "MeasureMenuEnableCalibPtsNxLocation") : Utilities.GetString(CategoryMess.Info, "MeasureMenuDisableCalibPtsNxLocation");
             AddMeasureMenuItems();
         }
 
         private void OnToggleOverlays(object sender, EventArgs e)
         {
-            showOverlays = !showOverlays;
+            hideMeasures = !hideMeasures;
             foreach (IVideoPanel panel in videoPanels)
             {
                 ((VideoPanel)panel).Refresh();
@@ -697,7 +696,7 @@ namespace Ralralin
             {
                 measureDropDown.DropDownItems.Add(new ToolStripSeparator());
                 calibrateMenuItem = new System.Windows.Forms.ToolStripMenuItem(Utilities.GetString(CategoryMess.Info, "MeasEnterCalibPts"));
-                calibrateMenuItem.Image = App.Images.ImageResources.mLoksP42x8();
+                calibrateMenuItem.Image = App.Images.ImageResources.calib_points();
                 calibrateMenuItem.Click += new System.EventHandler(OnCalibrateClick);
 
                 measureDropDown.DropDownItems.Add(calibrateMenuItem);
@@ -723,7 +722,7 @@ namespace Ralralin
             // calibration mode is switched on only afterwards.
             MeasureMode = StaticMeasure.MeasureModes.None;
             calibPtsMode = true;
-            measureDropDown.Image = App.Images.ImageResources.mLoksP42x8();
+            measureDropDown.Image = App.Images.ImageResources.calib_points();
         }
 
         private void OnProjectorCalibClick(object sender, EventArgs e)

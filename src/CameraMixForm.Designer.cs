@@ -35,7 +35,7 @@ namespace Ralralin
         private ToolStripButton printButton;
         private ToolStripButton serverButton;
         private ToolStrip secondaryToolStrip;
-        private ToolStripButton playPauseButton;
+        private ToolStripButton verticalAxisFirstButton;
         private ToolStripDropDownButton sizeDropDown;
         private Panel headerPanel;
         private ToolStrip headerToolStrip;
@@ -64,7 +64,7 @@ namespace Ralralin
         private ThemedButton btnRec;
         private ThemedButton btnStop;
         private ThemedButton btnCam;
-        private ThemedButton btnShowCaptOptions;
+        private ThemedButton btnAudio;
         private ThemedButton btnCleanUpVideos;
         private NumericUpDown cameraCountUpDown;
         private NumericUpDown durationUpDown;
@@ -156,7 +156,7 @@ namespace Ralralin
             angle2VMenuItem = NewMenuItem("Measure_Angle2V", OnAngle2VClick);
             angleHMenuItem = NewMenuItem("Measure_AngleH", OnAngleHClick);
             angleVMenuItem = NewMenuItem("Measure_AngleV", OnAngleVClick);
-            // No fragment has a handler for the vertical reference: its item sets the mode itself.
+            // The vertical reference item sets its measure mode directly, without a named handler.
             vertiRefMenuItem = NewMenuItem("Measure_VertiRef", delegate { MeasureMode = Measure.StaticMeasure.MeasureModes.VertiRef; });
             measureDropDown = new ToolStripDropDownButton(Utilities.GetString("Measures"));
             measureDropDown.DropDownItems.AddRange(new ToolStripItem[] { measureNoneMenuItem, zoomInMenuItem, zoomOutMenuItem, horizRefMenuItem,
@@ -179,11 +179,11 @@ namespace Ralralin
             mainToolStrip = new ToolStrip();
             mainToolStrip.Items.AddRange(new ToolStripItem[] { playModeButton, measureDropDown });
 
-            playPauseButton = NewButton("VerticalAxisFirst", PlayPauseClick);
-            playPauseButton.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
+            verticalAxisFirstButton = NewButton("VerticalAxisFirst", OnVerticalAxisFirstClick);
+            verticalAxisFirstButton.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             sizeDropDown = new ToolStripDropDownButton(Utilities.GetString("SizeMode"));
             secondaryToolStrip = new ToolStrip();
-            secondaryToolStrip.Items.AddRange(new ToolStripItem[] { playPauseButton, sizeDropDown, addTimeEventButton, showMeasuresButton, importTimeEventsButton });
+            secondaryToolStrip.Items.AddRange(new ToolStripItem[] { verticalAxisFirstButton, sizeDropDown, addTimeEventButton, showMeasuresButton, importTimeEventsButton });
 
             dateLabel = NewLabel("", 60, 60, 90);
             timeLabel = NewLabel("", 200, 60, 80);
@@ -235,7 +235,7 @@ namespace Ralralin
             btnPause = NewThemedButton("Pause", 92, 4, OnPauseClick);
             btnRec = NewThemedButton("Record", 4, 36, OnRecordClick);
             btnStop = NewThemedButton("Stop", 92, 36, OnStopClick);
-            btnShowCaptOptions = NewThemedButton("Audio", 4, 68, OnAudioToggleClicked);
+            btnAudio = NewThemedButton("Audio", 4, 68, OnAudioToggleClicked);
             btnCam = NewThemedButton("CaptureOptions", 92, 68, OnShowCaptOptionsClick);
             btnCam.ImageAlign = ContentAlignment.MiddleLeft;
             btnCleanUpVideos = NewThemedButton("CleanUpVideos", 4, 100, OnCleanUpVideosClick);
@@ -250,7 +250,7 @@ namespace Ralralin
             txtInformation.Height = 36;
             capturePanel = new Panel();
             capturePanel.SetBounds(4, 186, 180, 230);
-            capturePanel.Controls.AddRange(new Control[] { btnPlay, btnPause, btnRec, btnStop, btnCam, btnShowCaptOptions, btnCleanUpVideos,
+            capturePanel.Controls.AddRange(new Control[] { btnPlay, btnPause, btnRec, btnStop, btnCam, btnAudio, btnCleanUpVideos,
                 NewLabel("CameraCount", 4, 136, 100), cameraCountUpDown, NewLabel("CaptureDuration", 4, 164, 100), durationUpDown, txtInformation });
             previewPictureBox = new PictureBox();
             previewPictureBox.SetBounds(4, 420, 180, 40);

@@ -165,7 +165,7 @@ namespace Ralralin
         /// <summary>
         /// A folder dropped on the drop target becomes the folder of the tests.
         /// </summary>
-        private void BxsrZGyqTT(string folder)
+        private void UseDroppedFolder(string folder)
         {
             DefaultFolderPath = folder;
         }

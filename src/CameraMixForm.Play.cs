@@ -24,16 +24,16 @@ namespace Ralralin
         private DateTime sequenceRestart;
         private AsyncResult sequencesResult;
 
-        public void SetPlayModeAppearence(bool enableHandlers, bool resetPanels)
+        public void SetPlayModeAppearence(bool playMode, bool resetPanels)
         {
-            SetPlayModeAppearence(enableHandlers, resetPanels, false);
+            SetPlayModeAppearence(playMode, resetPanels, false);
         }
 
         /// <summary>
-        /// Play mode (enableHandlers) shows the test's videos, their panels resized when resetPanels is set; capture
+        /// With playMode set, shows the test's videos, their panels resized when resetPanels is set; capture
         /// mode shows the cameras again. Refused while recording, with a message unless skipAlerts.
         /// </summary>
-        public bool SetPlayModeAppearence(bool enableHandlers, bool resetPanels, bool skipAlerts)
+        public bool SetPlayModeAppearence(bool playMode, bool resetPanels, bool skipAlerts)
         {
             if (RecordingInProgress)
             {
@@ -41,15 +41,15 @@ namespace Ralralin
                     Utilities.ShowMessage(this, Utilities.GetString("RecordingInProgress"), Utilities.GetProductName(), MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return false;
             }
-            if (enableHandlers)
+            if (playMode)
             {
-                if (!captureStillMode)
+                if (!playingMode)
                 {
                     StopAcquisition();
                     RemoveVideoPanels();
                     DisposeGraphs(false);
                 }
-                captureStillMode = true;
+                playingMode = true;
                 Array.Resize(ref mPlayersVolume, Math.Max(mPlayersVolume.Length, document.NbVideo));
                 ClosePlayers();
                 if (document.NbVideo > 0)
@@ -58,12 +58,12 @@ namespace Ralralin
                 ShowDocumentFields();
                 ignoreValueChanged = false;
             }
-            else if (captureStillMode)
+            else if (playingMode)
             {
                 PauseVideo();
                 ClosePlayers();
                 RemoveVideoPanels();
-                captureStillMode = false;
+                playingMode = false;
                 mCurMixingMode = MixingModes.None;
                 videoFileNames = new StringCollection();
                 RefreshVideoDevices();
@@ -109,7 +109,7 @@ namespace Ralralin
         /// </summary>
         public void PlayVideo()
         {
-            if (!captureStillMode || videoPlayers.Count == 0 || mRunTogether)
+            if (!playingMode || videoPlayers.Count == 0 || mRunTogether)
                 return;
             mRunTogether = true;
             videoTrackBar.SetPlayInterval((int)(mPeriod / speed));

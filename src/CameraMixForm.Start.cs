@@ -70,13 +70,13 @@ namespace Ralralin
         private bool audioCaptureEnabled;
         private string defaultTempFolder;
         private char fileSetToggle = 'a';
-        private string traceTime_;
+        private string capturedTimeText;
         private int fillingVideoIndex = -1;
-        private bool showOverlays;
+        private bool hideMeasures;
         private int mAcqDelay;
         private CaptureMonitor captureMonitor;
         private Thread mThreadCapt;
-        private bool captureStillMode;
+        private bool playingMode;
         private bool mRunTogether;
         private double currentTime;
         private double leftLimitTime;
@@ -129,21 +129,20 @@ namespace Ralralin
         }
 
         /// <summary>
-        /// Fills what the designer does not: the mixing-mode images, the size modes and the placeholder images.
+        /// Fills what the designer does not: the mixing-mode images, the size modes and the blank images of the measure items.
         /// </summary>
         private void InitializeControls()
         {
             for (int i = 0; i < Enum.GetValues(typeof(MixingModes)).Length; i++)
                 mimageList16.Images.Add(new Bitmap(16, 16));
             bsMixModes.ThemedImage = new Bitmap(mimageList16.Images[0]);
-            // The measure modes' art is missing: blank pictures of its size, which the drop-down shows.
+            // Each measure item gets a blank 16 x 16 picture; the drop-down shows the one of the selected mode.
             foreach (ToolStripItem item in measureDropDown.DropDownItems)
                 item.Image = new Bitmap(16, 16);
             measureDropDown.Image = measureNoneMenuItem.Image;
             foreach (SizeRatios mode in Enum.GetValues(typeof(SizeRatios)))
             {
-                SizeRatios sizeRatio = mode;
-                sizeDropDown.DropDownItems.Add(new ToolStripMenuItem(Utilities.GetString("SizeMode_" + mode), null, delegate { OnSizeModeClick(sizeRatio); }));
+                sizeDropDown.DropDownItems.Add(new ToolStripMenuItem(Utilities.GetString("SizeMode_" + mode), null, delegate { OnSizeModeClick(mode); }));
             }
             folderDropTarget.Text = defaultFolderPath;
             undoManager.Changed += delegate { UpdateUndoItems(); };
@@ -195,7 +194,7 @@ namespace Ralralin
         /// </summary>
         public void DoOnKeyPress(KeyPressEventArgs e)
         {
-            if (!captureStillMode)
+            if (!playingMode)
                 return;
             switch (e.KeyChar)
             {
@@ -237,7 +236,7 @@ namespace Ralralin
 
         private void OnPlayModeClick(object sender, EventArgs e)
         {
-            SetPlayModeAppearence(!captureStillMode, true, false);
+            SetPlayModeAppearence(!playingMode, true, false);
         }
 
         private void OnUndoClick(object sender, EventArgs e)
@@ -312,13 +311,13 @@ namespace Ralralin
         /// </summary>
         private void EnableControls(bool enable)
         {
-            capturePanel.Enabled = enable && !captureStillMode;
-            playbackPanel.Enabled = enable && captureStillMode && document.NbVideo > 0;
-            playModeButton.Checked = captureStillMode;
-            measureDropDown.Enabled = importTimeEventsButton.Enabled = enable && captureStillMode && document.NbVideo > 0;
+            capturePanel.Enabled = enable && !playingMode;
+            playbackPanel.Enabled = enable && playingMode && document.NbVideo > 0;
+            playModeButton.Checked = playingMode;
+            measureDropDown.Enabled = importTimeEventsButton.Enabled = enable && playingMode && document.NbVideo > 0;
             // In capture mode a time event is added while recording.
-            addTimeEventButton.Enabled = enable && (!captureStillMode || document.NbVideo > 0);
-            bsMixModes.Enabled = mixingDropDown.Enabled = enable && captureStillMode && document.NbVideo > 1;
+            addTimeEventButton.Enabled = enable && (!playingMode || document.NbVideo > 0);
+            bsMixModes.Enabled = mixingDropDown.Enabled = enable && playingMode && document.NbVideo > 1;
             saveButton.Enabled = saveAsButton.Enabled = document.VideoFilesPresent;
             UpdateUndoItems();
         }
@@ -334,7 +333,7 @@ namespace Ralralin
         /// </summary>
         public DSGraph GetGraph(int nuVideo)
         {
-            if (captureStillMode)
+            if (playingMode)
                 return GetVideoPlayer(nuVideo);
             return (nuVideo >= 0 && nuVideo < m_videoCaptureGraph.Count) ? m_videoCaptureGraph[nuVideo] : null;
         }

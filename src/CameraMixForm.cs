@@ -63,7 +63,6 @@ namespace Ralralin
 			Size maximumSize = MaximumSize;
 			Size horizontalSize = new Size(maximumSize.Width, 39);
 			int verticalWidth = 39;
-			maximumSize = MaximumSize;
 			Size verticalSize = new Size(verticalWidth, maximumSize.Height);
 			ToolStripPanel topToolStripPanel = toolStripContainer.TopToolStripPanel;
 			toolStripContainer.BottomToolStripPanel.MaximumSize = horizontalSize;
@@ -274,11 +273,11 @@ namespace Ralralin
 			verticalAxisFirst = Preferences.Generalities.PlaceAlongVerticalAxisFirst;
 			if (verticalAxisFirst)
 			{
-				playPauseButton.Image = App.Images.ImageResources.GetBitmap36();
+				verticalAxisFirstButton.Image = App.Images.ImageResources.GetBitmap36();
 			}
 			else
 			{
-				playPauseButton.Image = App.Images.ImageResources.GetBitmap85();
+				verticalAxisFirstButton.Image = App.Images.ImageResources.GetBitmap85();
 			}
 			startupDirectory = Environment.CurrentDirectory;
 			videoFileNames = new StringCollection();
@@ -314,7 +313,7 @@ namespace Ralralin
 			}
 			else
 			{
-				SetPlayModeAppearence(enableHandlers: true, resetPanels: true);
+				SetPlayModeAppearence(playMode: true, resetPanels: true);
 			}
 			EnableControls(true);
 		}
@@ -322,7 +321,7 @@ namespace Ralralin
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected void OtherDispose()
 		{
-			// Teardown order: acquisition stops before its m_videoCaptureGraph are disposed, playback stops
+			// Teardown order: acquisition stops before its graphs are disposed, playback stops
 			// before the players close, and temporary videos are deleted last, once nothing uses
 			// them.
 			StopAcquisition();
@@ -388,7 +387,7 @@ namespace Ralralin
 			{
 				LoadDocumentPhoto();
 				ClosePlayers();
-				SetPlayModeAppearence(enableHandlers: true, resetPanels: true);
+				SetPlayModeAppearence(playMode: true, resetPanels: true);
 				if (timeEventsWindow != null && timeEventsWindow.Visible)
 				{
 					timeEventsWindow.ChangeDoc(document);
@@ -564,7 +563,7 @@ namespace Ralralin
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
-				return captureStillMode;
+				return playingMode;
 			}
 		}
 
@@ -575,7 +574,7 @@ namespace Ralralin
 			{
 				// While capturing, a disabled record button means a recording is running; in still
 				// mode there is never one.
-				if (!captureStillMode)
+				if (!playingMode)
 				{
 					return !((Control)btnRec).Enabled;
 				}
@@ -586,9 +585,9 @@ namespace Ralralin
 			{
 				try
 				{
-					// Recording cannot be started or stopped in still mode; any error while
+					// Recording cannot be started or stopped in play mode; any error while
 					// starting or stopping is swallowed.
-					if (captureStillMode)
+					if (playingMode)
 					{
 						return;
 					}
@@ -750,10 +749,10 @@ namespace Ralralin
 		public Image GetCurrentImage(int nuVideo)
 		{
 			// Returns null when there is no graph for that video.
-			DSGraph dSGraph = GetGraph(nuVideo);
-			if (dSGraph != null)
+			DSGraph graph = GetGraph(nuVideo);
+			if (graph != null)
 			{
-				return dSGraph.GetCurrentImage();
+				return graph.GetCurrentImage();
 			}
 			return null;
 		}
@@ -781,7 +780,7 @@ namespace Ralralin
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
-				return showOverlays;
+				return hideMeasures;
 			}
 		}
 

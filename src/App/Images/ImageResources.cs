@@ -42,7 +42,7 @@ namespace App.Images
         public static Image GetBitmap85() { return Blank(24, 24); }
         public static Image GetBitmap86() { return Blank(16, 16); }
         public static Image GetBitmap89() { return Blank(16, 16); }
-        public static Image mLoksP42x8() { return Blank(16, 16); }
+        public static Image calib_points() { return Blank(16, 16); }
         public static Image app_image() { return Blank(16, 16); }
         public static Image auto_focus() { return Blank(16, 16); }
 
