@@ -7,7 +7,6 @@ using System.Drawing.Imaging;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 
 using Microsoft.VisualBasic;
@@ -27,7 +26,6 @@ namespace Ralralin
 {
 	public partial class CameraMixForm : Form, IPrintableContents, IVideoForm, ICameraMixForm
 	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void SetUpForm()
 		{
 			InitializeComponent();
@@ -103,7 +101,6 @@ namespace Ralralin
 			UpdateToolbarImages();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ValidateTestNumber(object sender, CancelEventArgs e)
 		{
 			// int.Parse throws on empty or non-integer text; cancelling keeps the focus in the box
@@ -119,7 +116,6 @@ namespace Ralralin
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnPreferencesChanged(object sender, PreferencesChangedEventArgs e)
 		{
 			if (e.GeneralitiesPrefChanged)
@@ -162,7 +158,6 @@ namespace Ralralin
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void PositionToolStrips(Preferences.ToolStripPosition position)
 		{
 			switch (position)
@@ -203,7 +198,6 @@ namespace Ralralin
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnTopPanelResize(object sender, EventArgs e)
 		{
 			// Rearrange the video panels only when the height really changed; other resizes of
@@ -215,7 +209,6 @@ namespace Ralralin
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnLeftPanelResize(object sender, EventArgs e)
 		{
 			if (toolStripContainer.LeftToolStripPanel.Width != leftPanelWidth)
@@ -225,7 +218,6 @@ namespace Ralralin
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnBottomPanelResize(object sender, EventArgs e)
 		{
 			if (toolStripContainer.BottomToolStripPanel.Height != bottomPanelHeight)
@@ -235,7 +227,6 @@ namespace Ralralin
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnRightPanelResize(object sender, EventArgs e)
 		{
 			if (toolStripContainer.RightToolStripPanel.Width != rightPanelWidth)
@@ -245,7 +236,6 @@ namespace Ralralin
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void RefreshPanelLayout()
 		{
 			SuspendLayout();
@@ -257,14 +247,12 @@ namespace Ralralin
 			ResumeLayout();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void RequestCursorReset()
 		{
 			// This only raises a flag; the limits reset at the next ApplyCursorRange, not here.
 			resetCursorRange = true;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void InitializeDisplay()
 		{
 			lastClientSize = ClientSize;
@@ -298,7 +286,6 @@ namespace Ralralin
 			cameraCountUpDown.Value = cameraCount;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void RefreshVideoDevices()
 		{
 			// Same clamp as at start-up, because the device list may have changed since then.
@@ -318,7 +305,6 @@ namespace Ralralin
 			EnableControls(true);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected void OtherDispose()
 		{
 			// Teardown order: acquisition stops before its graphs are disposed, playback stops
@@ -344,7 +330,6 @@ namespace Ralralin
 			Utilities.DeleteFiles(previousVideoFileNames);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void CleanupTemporaryFiles()
 		{
 			// Cleanup errors are swallowed so the rest of the teardown still runs.
@@ -364,7 +349,6 @@ namespace Ralralin
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void UpdateDocumentFromFields()
 		{
 			try
@@ -380,7 +364,6 @@ namespace Ralralin
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void RefreshDocumentView()
 		{
 			try
@@ -402,7 +385,6 @@ namespace Ralralin
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void LoadDocumentPhoto()
 		{
 			ShowDocumentFields();
@@ -430,7 +412,6 @@ namespace Ralralin
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnDocumentChanged(kDocChgReasons reason, object owner)
 		{
 			if (reason == kDocChgReasons.PDImagChanged)
@@ -441,7 +422,6 @@ namespace Ralralin
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ShowDocumentFields()
 		{
 			nameTextBox.Text = document.Name;
@@ -464,14 +444,12 @@ namespace Ralralin
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void SetDocumentDuration(double duration)
 		{
 			document.Duration = duration;
 			durationLabel.Text = document.DurationInSec;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void UpdateFrameRateFromStreams()
 		{
 			if (m_videoCaptureGraph != null && m_videoCaptureGraph.Count > 0)
@@ -483,7 +461,6 @@ namespace Ralralin
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ApplyCursorRange(double length)
 		{
 			// The cursor spans the whole recording, from sample 0 up to the sample matching
@@ -509,7 +486,6 @@ namespace Ralralin
 			videoTrackBar.CursorValueStep = 1L;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ResetSessionDateTime()
 		{
 			// The session date and time are reset and both labels refreshed from the document.
@@ -518,7 +494,6 @@ namespace Ralralin
 			timeLabel.Text = document.Time;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void SetChanged(bool isChanged)
 		{
 			// Change marks are dropped while ignoreValueChanged is set or when the session has no
@@ -529,13 +504,11 @@ namespace Ralralin
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void EnableSaveButton(bool enable)
 		{
 			saveButton.Enabled = enable;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private bool ConfirmSaveChanges()
 		{
 			// Returns true when closing or replacing the session may go on; without video files or
@@ -560,7 +533,6 @@ namespace Ralralin
 
 		public bool PlayingMode
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return playingMode;
@@ -569,7 +541,6 @@ namespace Ralralin
 
 		public bool RecordingInProgress
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				// While capturing, a disabled record button means a recording is running; in still
@@ -580,7 +551,6 @@ namespace Ralralin
 				}
 				return false;
 			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set
 			{
 				try
@@ -608,7 +578,6 @@ namespace Ralralin
 
 		public bool Playing
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return mRunTogether;
@@ -617,7 +586,6 @@ namespace Ralralin
 
 		public MixingModes MixingMode
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return mCurMixingMode;
@@ -626,7 +594,6 @@ namespace Ralralin
 
 		public uint CurrMainMode
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return mainMode;
@@ -635,12 +602,10 @@ namespace Ralralin
 
 		public int CurrPointedStream
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return pointedStream;
 			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set
 			{
 				pointedStream = value;
@@ -649,7 +614,6 @@ namespace Ralralin
 
 		public int CurrNbStream
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return streamCount;
@@ -658,14 +622,12 @@ namespace Ralralin
 
 		public NormRect[] StreamRect
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return streamRects;
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void GetMixingSubMode()
 		{
 			GetMixerModeParams(out mainMode, out subMode);
@@ -673,7 +635,6 @@ namespace Ralralin
 
 		public CMeasureArray Measures
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return document.itsMeasures;
@@ -682,14 +643,12 @@ namespace Ralralin
 
 		public float CurrentTime
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return (float)currentTime;
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public float GetVideoOffset(int nuVideo)
 		{
 			return (float)document.SyncOffsets[nuVideo];
@@ -697,7 +656,6 @@ namespace Ralralin
 
 		public int NbVideo
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return document.NbVideo;
@@ -706,7 +664,6 @@ namespace Ralralin
 
 		public int VideoPanelsCount
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return videoPanels.Count;
@@ -715,7 +672,6 @@ namespace Ralralin
 
 		public List<IVideoPanel> VideoPanels
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return videoPanels;
@@ -724,12 +680,10 @@ namespace Ralralin
 
 		public ProjectorCalibForm ProjectorCalibrationForm
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return projectorCalibForm;
 			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set
 			{
 				projectorCalibForm = value;
@@ -738,14 +692,12 @@ namespace Ralralin
 
 		public int FillingVideoIdx
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return fillingVideoIndex;
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public Image GetCurrentImage(int nuVideo)
 		{
 			// Returns null when there is no graph for that video.
@@ -759,7 +711,6 @@ namespace Ralralin
 
 		public CDocument Document
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return document;
@@ -768,7 +719,6 @@ namespace Ralralin
 
 		public ToolTip ToolTip
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return toolTip;
@@ -777,14 +727,12 @@ namespace Ralralin
 
 		public bool HideMeasures
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return hideMeasures;
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void EnsureTempFolders()
 		{
 			// The default folder is used when the preferences ask for it or list no folder; its
@@ -813,7 +761,6 @@ namespace Ralralin
 
 		public StringCollection VideoDeviceNames
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return videoDeviceNames;

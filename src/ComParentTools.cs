@@ -28,7 +28,6 @@ namespace Ralralin
 	// Classe capable de superviser la fin de la capture.
 	public class CaptureMonitor
 	{
-		 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 public
 		CaptureMonitor(Form caller, StartAcqCallback aStartAcqCallback, EndAcqCallBack anEndAcqCallback,
 			double maxDuration, bool enableDelay, double delay)
@@ -72,7 +71,6 @@ public
 		}
 
 		// Lance la surveillance de la capture
-		 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 public
 		void Monitor()
 		{
@@ -137,7 +135,6 @@ public
 		}
 
 		// Démarre et surveille le timer de démarrage
-		 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 void WaitDelay()
 		{
 			// Seconds to milliseconds, for example 2.5 gives 2500; 10 ms or less means no delay.
@@ -163,14 +160,12 @@ void WaitDelay()
 		}
 
 		// Délai de démarrage écoulé.
-		 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 void OnDelayTimerTimeout(Object stateInfo)
 		{
 			DelayElapsed = true;
 		}
 
 		// Le temps d'enregistrement écoulé.
-		 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 void OnDurationTimerTimeout(object sender, EventArgs e)
 		{
 			TimeElapsed = true;
@@ -189,7 +184,6 @@ void OnDurationTimerTimeout(object sender, EventArgs e)
 	/// </summary>
 	public class UndoCmd_SetPhoto : Utility_classes.UndoCommand
 	{
-		 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 public UndoCmd_SetPhoto(ICameraMixForm cmxForm, Image photo)
 		{
 			_CmxForm = cmxForm;
@@ -218,7 +212,6 @@ public UndoCmd_SetPhoto(ICameraMixForm cmxForm, Image photo)
 		}
 
 		// Exécute la commande
-		 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 public override void Do()
 		{
 			try
@@ -233,7 +226,6 @@ public override void Do()
 		}
 
 		// Annule la commande
-		 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 public override void Undo()
 		{
 			_PreviousNewPhoto = _PreviousPhoto;
@@ -241,7 +233,6 @@ public override void Undo()
 		}
 
 		// Ré-exécute la commande
-		 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 public override void Redo()
 		{
 			_PreviousNewPhoto = _NewPhoto;
@@ -249,7 +240,6 @@ public override void Redo()
 		}
 
 		// Retourne le texte dépendant de la langue désignant le type de la commande.
-		 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 public override string GetText()
 		{
 			return Utilities.GetString("Lien_pour_faire_une_capture_video");

@@ -13,7 +13,6 @@ namespace Ralralin
 	/// </summary>
 	public class SingleInstanceController : WindowsFormsApplicationBase
 	{
-		 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 public
 		SingleInstanceController()
 		{
@@ -23,7 +22,6 @@ public
 			this.StartupNextInstance += new StartupNextInstanceEventHandler(this.This_StartupNextInstance);
 		}
 
-		 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 protected
 		override void OnCreateSplashScreen()
 		{
@@ -32,14 +30,12 @@ protected
 			SplashScreen = new Ralralin.Registering.SplashScreen(0, 1000);
 		}
 
-		 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 protected
 		override bool OnInitialize(System.Collections.ObjectModel.ReadOnlyCollection<string> commandLineArgs)
 		{
 			return base.OnInitialize(commandLineArgs);
 		}
 
-		 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 protected
 		override bool OnStartup(Microsoft.VisualBasic.ApplicationServices.StartupEventArgs eventArgs)
 		{
@@ -73,7 +69,6 @@ protected
 			return base.OnStartup(eventArgs);
 		}
 
-		 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 protected
 		override void OnCreateMainForm()
 		{

@@ -22,7 +22,6 @@ namespace Launcher
 		/// <summary>
 		/// Point d'entrée principal de l'application.
 		/// </summary>
-		 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 [STAThread]
 		static void Main(string[] args)
 		{
@@ -43,7 +42,6 @@ namespace Launcher
 		}
 
 		// L'utilisateur système du logiciel et doc
-		 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 static void CreateUserFolders()
 		{
 			// Per-user folder under roaming application data, built as company then product
@@ -65,7 +63,6 @@ static void CreateUserFolders()
 		}
 
 		// Retourne le dossier des données communes pour tous les Utilisateurs
-		 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 public static string GetCommonDataFolder()
 		{
 			// Same company/product layout as the per-user folder, but under the machine-wide
@@ -81,13 +78,11 @@ public static string GetCommonDataFolder()
 
 		private static string SettingsRootNodeName = "Settings";
 
-		 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 public static string GetSettingsFilePath()
 		{
 			return Preferences.UserFolderPath + System.IO.Path.DirectorySeparatorChar + SettingsFileName;
 		}
 
-		 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 static void LoadSettings()
 		{
 			string aFileName = GetSettingsFilePath();
@@ -147,7 +142,6 @@ static void LoadSettings()
 		}
 
 
-		 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 static void SaveSettings()
 		{
 			string aFileName = GetSettingsFilePath();
@@ -208,7 +202,6 @@ static void SaveSettings()
 			get{return "ComDoc_Generalities";}
 		}
 
-		 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 static void LoadGeneralitiesSettings(System.Xml.XmlReader reader)
 		{
 			try
@@ -243,7 +236,6 @@ static void LoadGeneralitiesSettings(System.Xml.XmlReader reader)
 			}
 		}
 
-		 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 static void SaveGeneralitiesSettings(System.Xml.XmlWriter writer)
 		{
 			XmlUtilities.WriteCategorySettingsHeader(writer, XmlSettingsCategoryName);
@@ -256,7 +248,6 @@ static void SaveGeneralitiesSettings(System.Xml.XmlWriter writer)
 
 		private static string FileName = "Generalities_1.bio";
 
-		 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 static void ReadBinarySettings()
 		{
 			string aFileName = Preferences.UserFolderPath +
@@ -280,7 +271,6 @@ static void ReadBinarySettings()
 			}
 		}
 
-		 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 static void ReadBinaryCategory(System.IO.BinaryReader reader)
 		{
 			// Nom de la catégorie
@@ -292,7 +282,6 @@ static void ReadBinaryCategory(System.IO.BinaryReader reader)
 			ReadBinaryGeneralities(reader, aSize);
 		}
 
-		 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 static void ReadBinaryGeneralities(System.IO.BinaryReader reader, int size)
 		{
 			Utilities.SoundOn = reader.ReadBoolean();
