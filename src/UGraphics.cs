@@ -8,7 +8,7 @@ namespace Ralralin
     /// </summary>
     public class UGraphics
     {
-        private bool antiAlias = new bool();
+        private bool antiAlias = false;
 
         public virtual void Dispose()
         {

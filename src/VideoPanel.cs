@@ -761,7 +761,7 @@ namespace Ralralin
         (ToolStripDropDownItem menu)
         {
             double niMin, niMax, niStepSize;
-            int niNumerator, niDenominator, niMinimum, niMaximum, niStepSizeA;
+            int niMinimum, niMaximum, niStepSizeA;
 
             bool hasAutoFocus = captureGraph.SupportAutoFocus;
             bool hasFocus = captureGraph.SupportManualFocus;
