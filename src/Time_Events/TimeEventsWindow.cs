@@ -104,11 +104,13 @@ namespace Ralralin.Time_Events
         }
 
         /// <summary>
-        /// Only the user's choice moves the videos: Mono selects the first row by itself when the window shows.
+        /// Only the user's choice moves the videos, by a click or by the keys once the grid holds the focus: Mono
+        /// selects the first row by itself when the window shows, and a click that activates the window changes the
+        /// selection before the grid takes the focus.
         /// </summary>
         private void OnSelectionChanged(object sender, System.EventArgs e)
         {
-            if (filling || !grid.Focused || grid.SelectedRows.Count == 0 || Launcher.Bootstrap2.MainCameraMixForm == null)
+            if (filling || (!grid.Focused && Control.MouseButtons == MouseButtons.None) || grid.SelectedRows.Count == 0 || Launcher.Bootstrap2.MainCameraMixForm == null)
                 return;
             Launcher.Bootstrap2.MainCameraMixForm.SetCurrentTime(document.itsTimeEventArray[grid.SelectedRows[0].Index].Time);
         }
