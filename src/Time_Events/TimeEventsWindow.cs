@@ -110,7 +110,8 @@ namespace Ralralin.Time_Events
         /// </summary>
         private void OnSelectionChanged(object sender, System.EventArgs e)
         {
-            if (filling || (!grid.Focused && Control.MouseButtons == MouseButtons.None) || grid.SelectedRows.Count == 0 || Launcher.Bootstrap2.MainCameraMixForm == null)
+            if (filling || (!grid.Focused && Control.MouseButtons == MouseButtons.None) || grid.SelectedRows.Count == 0 ||
+                Launcher.Bootstrap2.MainCameraMixForm == null)
                 return;
             Launcher.Bootstrap2.MainCameraMixForm.SetCurrentTime(document.itsTimeEventArray[grid.SelectedRows[0].Index].Time);
         }
