@@ -36,6 +36,8 @@ namespace BioDSLib
         private const int DefaultQuality = 85;
 
         private static readonly Color[] palette = { Color.SteelBlue, Color.SeaGreen, Color.IndianRed, Color.DarkOrchid };
+        // libgdiplus lays text out through Pango, which breaks when two threads lay out text at once.
+        private static readonly object textLock = new object();
 
         private readonly int number;
         private readonly RendererTypes rendererType;
@@ -556,9 +558,12 @@ namespace BioDSLib
                 g.FillRectangle(tint, 0, 0, w, h);
                 string text = DeviceName + Environment.NewLine + "Frame " + frameNumber + Environment.NewLine
                     + runClock.Elapsed.TotalSeconds.ToString("0.00") + " s";
-                SizeF textSize = g.MeasureString(text, font);
-                g.FillRectangle(shade, 4, 4, textSize.Width + 8, textSize.Height + 8);
-                g.DrawString(text, font, Brushes.White, 8, 8);
+                lock (textLock)
+                {
+                    SizeF textSize = g.MeasureString(text, font);
+                    g.FillRectangle(shade, 4, 4, textSize.Width + 8, textSize.Height + 8);
+                    g.DrawString(text, font, Brushes.White, 8, 8);
+                }
             }
         }
 
